@@ -1,0 +1,3 @@
+namespace UFIDA.U8.U8APIFramework.Parameter
+{
+}
