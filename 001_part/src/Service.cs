@@ -12,7 +12,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using CommonAll.DataDB;
 using CommonAll.CommonFun;
-using CommonAll.ManageUI;
 using CommonAll.DataWeb;
 using System.Net;
 using System.Text;

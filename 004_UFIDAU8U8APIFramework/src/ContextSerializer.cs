@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using SelsaRo.AIF.MOM.Common;
 using SelsaRo.AIF.MOM.Common.MessageObjectModel;
 using UFIDA.U8.MomServiceCommon;
-using UFIDA.U8.U8APIFramework.OperationDir;
 using UFIDA.U8.U8APIFramework.Parameter;
 
 namespace UFIDA.U8.U8APIFramework

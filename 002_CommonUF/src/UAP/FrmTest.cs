@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using CommonAll.MyForm;
 using CommonAll.UserSys;
 using CommonAll;
-using CommonAll.FilePath;
 using CommonAll.CommonFun;
 namespace CommonUF.UAP
 {

@@ -1,8 +1,6 @@
 using System;
 using UFIDA.U8.U8APIFramework.DBAccess;
 using UFIDA.U8.U8MOMAPIFramework;
-using UFIDA.U8.U8APIFramework.Metadata;
-using UFIDA.U8.U8APIFramework.OperationDir;
 using UFIDA.U8.U8APIFramework.Parameter;
 using System.Runtime.InteropServices;
 using UFIDA.U8.MomServiceCommon;
