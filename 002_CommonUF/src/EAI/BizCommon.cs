@@ -206,7 +206,7 @@ namespace CommonUF.EAI
                 http.send(xml);
                 msg = http.responseText;
                 // Release runs only on the success path; an exception from open or send skips it.
-                Marshal.FinalReleaseComObject(http);
+                if (Marshal.IsComObject(http)) Marshal.FinalReleaseComObject(http);
 
                 flag = true;
             }

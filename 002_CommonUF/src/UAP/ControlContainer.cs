@@ -16,6 +16,12 @@ namespace CommonUF.UAP
             set { fun = value; }
         }
 
+        public string Title
+        {
+            get { return this.Text; }
+            set { this.Text = value; }
+        }
+
         Form form = null;
 
         public ControlContainer()

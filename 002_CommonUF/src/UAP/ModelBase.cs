@@ -132,7 +132,7 @@ namespace CommonUF.UAP
 
                 BizCommon.InitConfig(this.strConfig);
 
-                ControlBase cb = new ControlBase();
+                ControlContainer cb = new ControlContainer();
                 cb.Title = cMenuName;
                 cb.Fun = fun;
                 ShowEmbedControl(cb , cMenuId, true);
