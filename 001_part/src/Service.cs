@@ -236,7 +236,7 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             b += @"
 ]}}}}
 ";
-          string url = "http://203.0.113.10:8001/webservices/rest/CUX_INV_PKG/P_MIS_MAIN/";
+          string url = ConfigurationManager.AppSettings["EbsUrl"];
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
             httpWebRequest.Method = "POST";
             httpWebRequest.Accept = "application/json";
@@ -338,7 +338,7 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             b += @"
 ]}}}}
 ";
-          string url = "http://203.0.113.10:8001/webservices/rest/CUX_INV_PKG/P_MIS_MAIN/";
+          string url = ConfigurationManager.AppSettings["EbsUrl"];
           HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
           httpWebRequest.Method = "POST";
           httpWebRequest.Accept = "application/json";
