@@ -123,3 +123,29 @@ GO
 
 
 -- ==== 004 API framework and 003 console: UAP metadata, vouchers and the card tables ====
+-- The material-out card '11' (service U8API/MaterialOut/Add): its UAP metadata (uap_vouchers.MetaXml, the head table
+-- with the body table nested, one item per field the 003 console writes; the primary keys id/autoid are added by
+-- EntityMeta), its tables in vouchers (BTQName head, BWQName body; the body's editprop column comes from the query),
+-- the two tables, and an extension BO over its head with the body as sub-entity (Uap_VoucherRelation).
+CREATE TABLE uap_vouchers (cardnumber nvarchar(30) NOT NULL PRIMARY KEY, MetaXml nvarchar(max))
+GO
+INSERT INTO uap_vouchers (cardnumber, MetaXml) VALUES ('11', N'<data><voucher><table id="H" tablename="MaterialOutHead" primarykey="id" primarykeytype="int"><item attributeid="H_A0001" fieldname="ccode" voucheritemtype="0" isnull="1" unique="0" maxlength="30"/><item attributeid="H_A0002" fieldname="ddate" voucheritemtype="7" isnull="1" unique="0" maxlength=""/><item attributeid="H_A0003" fieldname="cwhcode" voucheritemtype="10" isnull="1" unique="0" maxlength="10"/><item attributeid="H_A0004" fieldname="cbustype" voucheritemtype="6" isnull="1" unique="0" maxlength="20"/><item attributeid="H_A0005" fieldname="cmpocode" voucheritemtype="6" isnull="1" unique="0" maxlength="30"/><item attributeid="H_A0006" fieldname="iproorderid" voucheritemtype="2" isnull="1" unique="0" maxlength=""/><item attributeid="H_A0007" fieldname="cpspcode" voucheritemtype="10" isnull="1" unique="0" maxlength="60"/><item attributeid="H_A0008" fieldname="vt_id" voucheritemtype="2" isnull="1" unique="0" maxlength=""/><item attributeid="H_A0009" fieldname="csource" voucheritemtype="6" isnull="1" unique="0" maxlength="20"/><item attributeid="H_A0010" fieldname="cmaker" voucheritemtype="12" isnull="1" unique="0" maxlength="20"/><item attributeid="H_A0011" fieldname="bomfirst" voucheritemtype="9" isnull="1" unique="0" maxlength=""/><item attributeid="H_A0012" fieldname="imquantity" voucheritemtype="4" isnull="1" unique="0" maxlength=""/><table id="B" tablename="MaterialOutBody" primarykey="autoid" primarykeytype="int"><item attributeid="B_A0001" fieldname="cinvcode" voucheritemtype="10" isnull="0" unique="0" maxlength="60" bzeroallowable="0"/><item attributeid="B_A0002" fieldname="editprop" voucheritemtype="6" isnull="1" unique="0" maxlength="1"/><item attributeid="B_A0003" fieldname="iquantity" voucheritemtype="4" isnull="0" unique="0" maxlength="" maxvalue="100000" minvalue="0" numpoint="2"/><item attributeid="B_A0004" fieldname="cinvm_unit" voucheritemtype="6" isnull="1" unique="0" maxlength="20"/><item attributeid="B_A0005" fieldname="cinva_unit" voucheritemtype="6" isnull="1" unique="0" maxlength="20"/><item attributeid="B_A0006" fieldname="iinvexchrate" voucheritemtype="4" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0007" fieldname="inum" voucheritemtype="4" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0008" fieldname="inquantity" voucheritemtype="4" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0009" fieldname="innum" voucheritemtype="4" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0010" fieldname="cassunit" voucheritemtype="6" isnull="1" unique="0" maxlength="20"/><item attributeid="B_A0011" fieldname="impoids" voucheritemtype="2" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0012" fieldname="cmocode" voucheritemtype="6" isnull="1" unique="0" maxlength="30"/><item attributeid="B_A0013" fieldname="invcode" voucheritemtype="10" isnull="1" unique="0" maxlength="60"/><item attributeid="B_A0014" fieldname="imoseq" voucheritemtype="2" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0015" fieldname="iopseq" voucheritemtype="6" isnull="1" unique="0" maxlength="10"/><item attributeid="B_A0016" fieldname="iexpiratdatecalcu" voucheritemtype="2" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0017" fieldname="iorderdid" voucheritemtype="2" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0018" fieldname="iordertype" voucheritemtype="2" isnull="1" unique="0" maxlength=""/><item attributeid="B_A0019" fieldname="isotype" voucheritemtype="2" isnull="1" unique="0" maxlength=""/></table></table></voucher></data>')
+GO
+CREATE TABLE vouchers (cardnumber nvarchar(30) NOT NULL PRIMARY KEY, BTQName nvarchar(60), BWQName nvarchar(60))
+GO
+INSERT INTO vouchers (cardnumber, BTQName, BWQName) VALUES ('11', 'MaterialOutHead', 'MaterialOutBody')
+GO
+CREATE TABLE MaterialOutHead (id int NOT NULL PRIMARY KEY, ccode nvarchar(30), ddate datetime, cwhcode nvarchar(10), cbustype nvarchar(20),
+    cmpocode nvarchar(30), iproorderid int, cpspcode nvarchar(60), vt_id int, csource nvarchar(20), cmaker nvarchar(20), bomfirst int,
+    imquantity decimal(20,6))
+GO
+CREATE TABLE MaterialOutBody (autoid int NOT NULL PRIMARY KEY, id int, cinvcode nvarchar(60), iquantity decimal(20,6), cinvm_unit nvarchar(20),
+    cinva_unit nvarchar(20), iinvexchrate decimal(20,6), inum decimal(20,6), inquantity decimal(20,6), innum decimal(20,6), cassunit nvarchar(20),
+    impoids int, cmocode nvarchar(30), invcode nvarchar(60), imoseq int, iopseq nvarchar(10), iexpiratdatecalcu int, iorderdid int,
+    iordertype int, isotype int)
+GO
+CREATE TABLE Uap_VoucherRelation (Id int NOT NULL PRIMARY KEY, Name nvarchar(60), UapMetaId nvarchar(100), ProId nvarchar(30), ParentId int)
+GO
+INSERT INTO Uap_VoucherRelation (Id, Name, UapMetaId, ProId, ParentId) VALUES (1, 'MaterialOut', '11\H', 'ST', NULL)
+INSERT INTO Uap_VoucherRelation (Id, Name, UapMetaId, ProId, ParentId) VALUES (2, 'Rows', '11\B', 'ST', 1)
+GO

@@ -30,7 +30,7 @@ namespace ConsoleApplication3
                 Console.WriteLine("登陆失败，原因：" + oLogin.ShareString);
                 // The login object is a COM object, so it is released explicitly before the early
                 // return. Console.Read then keeps the window open until a key is pressed.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oLogin);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(oLogin)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oLogin);
                 int code = Console.Read();
                 return;
             }

@@ -22,7 +22,7 @@ namespace UFIDA.U8.U8APIFramework
             FileInfo configFile = new FileInfo(sLog4netConfigFile);
 
             //配置log4net信息
-            DOMConfigurator.Configure(configFile);
+            XmlConfigurator.Configure(configFile);
 
             _logger = LogManager.GetLogger("U8API");
         }

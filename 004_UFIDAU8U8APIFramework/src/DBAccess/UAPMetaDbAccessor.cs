@@ -232,10 +232,10 @@ namespace UFIDA.U8.U8APIFramework.DBAccess
                                 rs.Close();
                                 // COM objects are released explicitly so that ADO connections are
                                 // not held until finalization.
-                                Marshal.FinalReleaseComObject(rs);
+                                if (Marshal.IsComObject(rs)) Marshal.FinalReleaseComObject(rs);
 
                                 conn_ado.Close();
-                                Marshal.FinalReleaseComObject(conn_ado);
+                                if (Marshal.IsComObject(conn_ado)) Marshal.FinalReleaseComObject(conn_ado);
                                 XmlDocument doc = new XmlDocument();
                                 doc.XmlResolver = null;
                                 doc.Load(sFileName);
@@ -255,7 +255,7 @@ namespace UFIDA.U8.U8APIFramework.DBAccess
                                 try
                                 {
                                     conn_ado.Close();
-                                    Marshal.FinalReleaseComObject(conn_ado);
+                                    if (Marshal.IsComObject(conn_ado)) Marshal.FinalReleaseComObject(conn_ado);
                                 }
                                 catch
                                 {

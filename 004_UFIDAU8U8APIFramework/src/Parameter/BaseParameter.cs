@@ -139,7 +139,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
         /// </summary>
         public string Name
         {
-            get { return __momParameter.Name; }
+            get { return __momParameter.Name.ToLower(); }
         }
 
         /// <summary>

@@ -496,7 +496,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
             // Each access may rebuild the DOM while __domObj is null, so the object released may
             // not be the one that was checked. After release, the cached field still refers to the
             // COM object.
-            if(DOMDocument!=null)
+            if(DOMDocument!=null && Marshal.IsComObject(DOMDocument))
                  Marshal.FinalReleaseComObject(DOMDocument);
         }
         #endregion ------------- 接口 ---------------

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using System.Xml;
-using UFIDA.U8.U8APIFramework.OperationDir;
 using UFIDA.U8.MomServiceCommon;
 
 namespace UFIDA.U8.U8APIFramework.Parameter

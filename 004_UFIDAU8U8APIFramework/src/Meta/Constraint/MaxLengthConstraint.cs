@@ -22,15 +22,15 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
         #region IConstraint 成员
 
         /// <summary>
-        /// Checks the text length of a value against rules["maxvalue"]. The rules dictionary must
-        /// hold the key "maxvalue", or the lookup throws KeyNotFoundException.
+        /// Checks the text length of a value against rules["maxlength"]. The rules dictionary must
+        /// hold the key "maxlength", or the lookup throws KeyNotFoundException.
         /// </summary>
         public bool Verify(object verfyItem, Dictionary<string, string> rules, out string errMessage)
         {
             errMessage = "";
 
-            // An empty maxvalue means no limit, so every value passes.
-            if (rules["maxvalue"].Equals(""))
+            // An empty maxlength means no limit, so every value passes.
+            if (rules["maxlength"].Equals(""))
             {
                 return true;
             }
@@ -41,8 +41,8 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 return true;
             }
 
-            // Throws FormatException if maxvalue is not an integer.
-            int MaxLength = int.Parse(rules["maxvalue"]);
+            // Throws FormatException if maxlength is not an integer.
+            int MaxLength = int.Parse(rules["maxlength"]);
 
             if (__bIsInvalidatedRule)
             {
