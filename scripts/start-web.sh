@@ -20,8 +20,10 @@ wait_port()
     return 1
 }
 
+# Builds what is not built yet (dotnet build All.slnx builds all of it).
 [ -f 001_part/bin/001_part.dll ] || dotnet build 001_part -nologo -v q || exit 1
 [ -f stubs/Ebs/bin/Debug/net10.0/Ebs.dll ] || dotnet build stubs/Ebs -nologo -v q || exit 1
+[ -f stubs/SqlServer/bin/Debug/net10.0/SqlServerStandIn.dll ] || dotnet build stubs/SqlServer -nologo -v q || exit 1
 
 bash scripts/start-sqlserver.sh || exit 1
 if [ -f scripts/start-import.sh ]; then
