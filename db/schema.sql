@@ -3,7 +3,8 @@
 -- The stand-in runs T-SQL on SQLite: CREATE TABLE with SQL Server types (IDENTITY, PRIMARY KEY, DEFAULT, NOT NULL),
 -- INSERT/UPDATE/DELETE/SELECT (TOP n, WITH(NOLOCK), [names], dbo., N'..', alias = expr, + on text, ISNULL, GETDATE,
 -- LEN), CREATE PROCEDURE @p type [= default] AS [BEGIN] .. [END], EXEC, IF [NOT] EXISTS/ELSE, BEGIN/END, DECLARE, SET,
--- SELECT @v = .., RETURN. Not: CONVERT, DATEADD/DATEDIFF, CHARINDEX, WHILE, cursors, temp tables, triggers, functions.
+-- SELECT @v = .., RETURN, RAISERROR. Not: CONVERT (use CAST), DATEADD/DATEDIFF, CHARINDEX, WHILE, cursors, temp tables,
+-- triggers, functions.
 
 -- ==== 001 web services: users, rights, files, EBS exports ====
 -- Users (c_Pwd is xx.Md5.x.GetMD5 of the password: '123' here), their rights, a file table for

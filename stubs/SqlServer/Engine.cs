@@ -177,6 +177,8 @@ namespace SqlServerStandIn
                 case SetVariableStatement set:
                     scope.Variables[set.Variable.Name] = Evaluate(set.Expression, scope);
                     break;
+                case RaiseErrorStatement raise:
+                    throw new SqlError(Convert.ToString(Evaluate(raise.FirstParameter, scope), CultureInfo.InvariantCulture));
                 case ReturnStatement _:
                     scope.Returned = true;
                     break;
