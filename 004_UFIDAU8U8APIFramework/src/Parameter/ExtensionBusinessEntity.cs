@@ -242,7 +242,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     for (int i = 0; i < nCount; i++)
                     {
                         string name = mainFields[i].Name;
-                        row[name] = item[name];
+                        row[name] = item[name] ?? DBNull.Value;
                     }
                     dt.Rows.Add(row);
                 }

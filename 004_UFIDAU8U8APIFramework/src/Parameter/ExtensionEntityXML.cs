@@ -65,6 +65,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
         public ExtensionBusinessEntity ToExtensionBusinessEntity()
         {
             ExtensionBusinessEntity extBO = new ExtensionBusinessEntity();
+            extBO.Init(Convert.ToInt32(ToXmlDocument().DocumentElement.GetAttribute("metaId")));
             extBO.Deserialize(_xml);
 
             return extBO;
