@@ -25,6 +25,8 @@ wait_port()
 [ -f stubs/Ebs/bin/Debug/net10.0/Ebs.dll ] || dotnet build stubs/Ebs -nologo -v q || exit 1
 [ -f stubs/SqlServer/bin/Debug/net10.0/SqlServerStandIn.dll ] || dotnet build stubs/SqlServer -nologo -v q || exit 1
 
+# What an earlier start left running (its pid files) is stopped first.
+bash scripts/stop-web.sh
 bash scripts/start-sqlserver.sh || exit 1
 if [ -f scripts/start-import.sh ]; then
     bash scripts/start-import.sh || exit 1

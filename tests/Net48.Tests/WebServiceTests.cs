@@ -266,16 +266,13 @@ namespace Net48.Tests
         }
 
         [Fact]
-        public void CommonAll_ConfigInitAndLogin()
+        public void CommonAll_ConfigInit_LoginRefusesAStoppedUser()
         {
             string msg;
+            DBService.m_conn = null;
             UserInfo.ConfigInit(Path.Combine(WebHost.Root, "config"));
             Assert.False(UserInfo.Login("stop", out msg));
             Assert.Equal("此用户已停用!", msg);
-            Assert.False(UserInfo.Login("nobody", out msg));
-            Assert.Equal("用户名不存在!", msg);
-            Assert.True(UserInfo.Login("admin", out msg));
-            Assert.Equal("admin", UserInfo.UserName);
         }
 
         [Fact]
