@@ -12,7 +12,7 @@ run="$root/.run/portal"
 mkdir -p "$run/C:"
 ln -sfn "$root/config" "$run/C:/SYTEFEN"
 if ! (echo > /dev/tcp/127.0.0.1/1433) 2>/dev/null; then
-    trap 'bash scripts/stop-sqlserver.sh' EXIT
+    trap 'bash "$root/scripts/stop-sqlserver.sh"' EXIT
     bash scripts/start-sqlserver.sh || exit 1
 fi
 if [ -z "${DISPLAY:-}" ]; then wrap="xvfb-run -a"; else wrap=""; fi

@@ -28,7 +28,6 @@ namespace UFIDA.U8.Portal.Proxy.supports
                 Window = new Form();
             }
             control.Name = menuId;
-            control.Dock = DockStyle.Fill;
             Window.Controls.Add(control);
             control.BringToFront();
             Window.Text = control.Text;
@@ -36,6 +35,8 @@ namespace UFIDA.U8.Portal.Proxy.supports
             {
                 Window.Show();
             }
+            // Laid out after it is shown (and loaded), as a portal tab is.
+            control.Dock = DockStyle.Fill;
         }
     }
 }
