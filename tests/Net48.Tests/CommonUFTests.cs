@@ -30,7 +30,7 @@ namespace Net48.Tests
         {
             public ConfigModel()
             {
-                strConfig = WebHost.Root + "/config";
+                strConfig = SqlServerFixture.Root + "/config";
             }
         }
 
@@ -41,7 +41,7 @@ namespace Net48.Tests
 
         public CommonUFTests()
         {
-            new ConfigModel().InitConfig(WebHost.Root + "/config");
+            new ConfigModel().InitConfig(SqlServerFixture.Root + "/config");
             EAI.Init(Url, string.Empty);
         }
 

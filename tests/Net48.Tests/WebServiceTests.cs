@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Web.Services;
 using System.Web.Services.Protocols;
@@ -13,35 +12,14 @@ namespace Net48.Tests
     /// <summary>Starts the 001 web services with scripts/start-web.sh (SQL Server, EBS and import stand-ins too) and stops them.</summary>
     public class WebHost : IDisposable
     {
-        public static readonly string Root = FindRoot();
-
         public WebHost()
         {
-            Run("start-web.sh");
+            SqlServerFixture.Run("start-web.sh");
         }
 
         public void Dispose()
         {
-            Run("stop-web.sh");
-        }
-
-        private static void Run(string script)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, "scripts", script)) { UseShellExecute = false }))
-            {
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, script + " failed");
-            }
-        }
-
-        private static string FindRoot()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "All.slnx")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            }
-            return dir;
+            SqlServerFixture.Run("stop-web.sh");
         }
     }
 
@@ -270,7 +248,7 @@ namespace Net48.Tests
         {
             string msg;
             DBService.m_conn = null;
-            UserInfo.ConfigInit(Path.Combine(WebHost.Root, "config"));
+            UserInfo.ConfigInit(Path.Combine(SqlServerFixture.Root, "config"));
             Assert.False(UserInfo.Login("stop", out msg));
             Assert.Equal("此用户已停用!", msg);
         }
