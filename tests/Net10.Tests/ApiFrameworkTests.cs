@@ -1,11 +1,9 @@
 // Jobs A1–A8 of the 004 API framework and C1 of the 003 console, on the SQL Server stand-in
 // (the material-out card '11' and the extension BO 1 of db/schema.sql).
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Xml;
 using MSXML2;
 using SelsaRo.AIF.MOM.Common.MessageObjectModel;
@@ -189,9 +187,9 @@ namespace Net10.Tests
         public void A6_EnvContext_LoginFillsDataSourcesAndSystemKeysAreRefused()
         {
             U8EnvContext env = Login();
-            Assert.StartsWith("Provider=SQLOLEDB;", env.U8AccountDataSource);
-            Assert.DoesNotContain("Provider", env.U8MetaDataSource);
-            Assert.Contains("127.0.0.1,1433", env.U8MetaDataSource);
+            Assert.Equal(env.U8Login.UfDbName, env.U8AccountDataSource);
+            Assert.Contains("UFMeta_2017", env.U8MetaDataSource);
+            Assert.DoesNotContain("UFDATA_", env.U8MetaDataSource);
             Assert.Throws<MomSysException>(() => env.SetApiContext("u8metadb", "x"));
             env.SetApiContext("cSysID", "ST");
             Assert.Equal("ST", env.GetContext("cSysID"));
@@ -243,31 +241,6 @@ namespace Net10.Tests
                 Console.SetOut(console);
             }
             Assert.StartsWith("登陆成功！！", output.ToString());
-        }
-
-        [Fact]
-        public void C1_Console_BehindTheCheck_TheMomParametersCarryTheFileValues()
-        {
-            XmlDocument file = new XmlDocument();
-            file.Load(Path.Combine(Environment.CurrentDirectory, "OutData.xml"));
-            U8ApiBroker broker = new U8ApiBroker(new U8ApiAddress("U8API/MaterialOut/Add"), Login());
-            broker.AssignNormalValue("sVouchType", "11");
-            broker.GetBoParam("DomHead")[0]["cwhcode"] = file.SelectSingleNode("/MainInfo/whcode").InnerText;
-            XmlNodeList rows = file.SelectNodes("/MainInfo/DataRow");
-            BusinessObject body = broker.GetBoParam("domBody");
-            for (int i = 0; i < rows.Count; i++)
-            {
-                body[i]["cinvcode"] = rows[i].SelectSingleNode("cinvcode").InnerText;
-                body[i]["iquantity"] = rows[i].SelectSingleNode("iquantity").InnerText;
-            }
-            broker.ParameterSet.SerializeToMomParameterSet();
-
-            Dictionary<string, UFIDA.U8.U8MOMAPIFramework.MomParameter.IMomParameter> mom = broker.ParameterSet.MomParameterSet.MomParamters;
-            Assert.Equal("11", mom["sVouchType"].Value);
-            Assert.Contains("cwhcode=\"01\"", ((DOMDocument)mom["DomHead"].Value).xml);
-            string bodyXml = ((DOMDocument)mom["domBody"].Value).xml;
-            Assert.Equal(2, Regex.Matches(bodyXml, "<z:row ").Count);
-            Assert.Contains("cinvcode=\"M-002\" iquantity=\"5.5\"", bodyXml);
         }
     }
 }

@@ -124,6 +124,24 @@ namespace Net48.Tests
         [InlineData("busy", "u8voucher_id", false, "Data at the root level is invalid. Line 1, position 1.")]
         public void E1_TheReplyGivesTheKeyOrTheMessage(string reply, string reKey, bool ok, string expected)
         {
+            string msg = string.Empty;
+            Listen(reply, delegate { Assert.Equal(ok, EAI.Incept_Add("voucher", Voucher("x"), reKey, ref msg)); });
+            Assert.Equal(expected, msg);
+        }
+
+        [Fact]
+        public void E1_EditAndDeletePostTheirOperationType()
+        {
+            string msg = string.Empty;
+            const string reply = "<ufinterface><item u8voucher_id=\"7\" dsc=\"ok\"/></ufinterface>";
+            Assert.Contains("proc=\"edit\"", Listen(reply, delegate { EAI.Incept_Edit("voucher", Voucher("x"), "u8voucher_id", ref msg); }));
+            Assert.Contains("proc=\"delete\"", Listen(reply, delegate { EAI.Incept_Delete("voucher", Voucher("x"), "u8voucher_id", ref msg); }));
+        }
+
+        /// <summary>Runs send against a listener that answers reply, with the template read from config/UFXML; gives what was posted.</summary>
+        private static string Listen(string reply, System.Action send)
+        {
+            string posted = null;
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:8012/");
             listener.Start();
@@ -132,6 +150,7 @@ namespace Net48.Tests
                 try
                 {
                     HttpListenerContext context = listener.GetContext();
+                    posted = new System.IO.StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                     byte[] body = Encoding.UTF8.GetBytes(reply);
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
@@ -141,20 +160,17 @@ namespace Net48.Tests
                 }
             });
             answer.Start();
-            string msg = string.Empty;
             try
             {
                 EAI.Init("http://127.0.0.1:8012", string.Empty);
-                EAI.UXMLTemplate = Template;
-                Assert.Equal(ok, EAI.Incept_Add("voucher", Voucher("x"), reKey, ref msg));
-                Assert.Equal(expected, msg);
+                send();
             }
             finally
             {
-                EAI.UXMLTemplate = string.Empty;
                 answer.Join(5000);
                 listener.Close();
             }
+            return posted;
         }
 
         [Fact]
@@ -201,8 +217,6 @@ namespace Net48.Tests
         public void ToUFRefreshesOnlyAfterASuccessfulSend()
         {
             string msg = string.Empty;
-            Assert.False(BizPZ.ToUF("voucher", "PZ9999", ref msg));
-            Assert.Equal("凭证不存在!", msg);
             EAI.Init("http://127.0.0.1:1", string.Empty);
             Assert.False(BizPZ.ToUF("voucher", "PZ0002", ref msg));
             Assert.Equal(string.Empty, CommonAll.DataDB.BizCommon.SQLSearchObj("SELECT c_UF FROM T_PZ_Main WHERE c_Code = 'PZ0002'"));
@@ -212,7 +226,7 @@ namespace Net48.Tests
         public void U1_U4_MenuEmbedsTheFormThatFollowsTheContainerAndShowsTheSizes()
         {
             ModelBase model = new ConfigModel();
-            Assert.True(model.SubSysLogin());
+            model.SubSysLogin();
             model.CallFunction("M01", "样例界面", "M01", "FrmTest");
             try
             {

@@ -141,15 +141,13 @@ namespace CommonUF.EAI
 
         public static bool Incept_Edit(string xmlFile, DataSet dsData, string reKey, ref string msg)
         {
-            // The edit path passes "add" as the operation type, the same as Incept_Add.
-            bool flag = Incept(xmlFile, dsData, reKey, "add", ref msg);
+            bool flag = Incept(xmlFile, dsData, reKey, "edit", ref msg);
             return flag;
         }
 
         public static bool Incept_Delete(string xmlFile, DataSet dsData, string reKey, ref string msg)
         {
-            // The delete path passes "add" as the operation type, the same as Incept_Add.
-            bool flag = Incept(xmlFile, dsData, reKey, "add", ref msg);
+            bool flag = Incept(xmlFile, dsData, reKey, "delete", ref msg);
             return flag;
         }
 
