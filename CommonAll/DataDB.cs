@@ -23,12 +23,16 @@ namespace CommonAll.DataDB
             return ds;
         }
 
-        public static object GetObject(string conn, string sql)
+        /// <summary>
+        /// The first cell of the first result as text, or an empty string when there is none.
+        /// </summary>
+        public static string GetString(string conn, string sql)
         {
             using (SqlConnection cn = new SqlConnection(conn))
             {
                 cn.Open();
-                return new SqlCommand(sql, cn).ExecuteScalar();
+                object o = new SqlCommand(sql, cn).ExecuteScalar();
+                return o == null ? string.Empty : o.ToString();
             }
         }
 
@@ -151,13 +155,9 @@ namespace CommonAll.DataDB
             return DBService.GetDataSet(DBService.m_conn, sql);
         }
 
-        /// <summary>
-        /// The first cell of the first result, or an empty string when there is none.
-        /// </summary>
         public static string SQLSearchObj(string sql)
         {
-            object o = DBService.GetObject(DBService.m_conn, sql);
-            return o == null ? string.Empty : o.ToString();
+            return DBService.GetString(DBService.m_conn, sql);
         }
 
         public static void SQLSearchNo(string sql)

@@ -75,8 +75,7 @@ namespace xx.SqlData
         {
             try
             {
-                object o = DBService.GetObject(conn, sql);
-                return o == null ? string.Empty : o.ToString();
+                return DBService.GetString(conn, sql);
             }
             catch (Exception ex)
             {
