@@ -49,7 +49,7 @@ IF NOT EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}')
 BEGIN
     SELECT '用户名不存在!'
 END
-ELSE IF NOT EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR c_Pwd IS NULL ))
+ELSE IF NOT EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR (c_Pwd IS NULL AND '{1}' = '{2}') ))
 BEGIN
     SELECT '用户名与密码不匹配!'
 END
@@ -57,10 +57,10 @@ ELSE IF EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND c_Status <> '正
 BEGIN
     SELECT '此用户已停用!'
 END
-ELSE IF EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR c_Pwd IS NULL ))
+ELSE IF EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR (c_Pwd IS NULL AND '{1}' = '{2}') ))
 BEGIN
     SELECT 'Y'
-    SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR c_Pwd IS NULL )
+    SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR (c_Pwd IS NULL AND '{1}' = '{2}') )
     SELECT * FROM B_SysRight
 END
 ELSE 
@@ -69,7 +69,7 @@ BEGIN
 END
 ";
 
-        s = string.Format(s, (username ?? "").Replace("'", "''"), xx.Md5.x.GetMD5(usercode));
+        s = string.Format(s, (username ?? "").Replace("'", "''"), xx.Md5.x.GetMD5(usercode), xx.Md5.x.GetMD5(""));
 
         System.Data.DataSet ds = x.getds(s);
 

@@ -95,9 +95,12 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             sqlp.Value = filename + fileExt;
             sqlp = cmd.Parameters.Add("@FileImage", System.Data.SqlDbType.Image);
             sqlp.Value = bytes;
-            cmd.Connection.Open();
-            cmd.ExecuteNonQuery();
-            cmd.Connection.Close();
+            using (cmd.Connection)
+            {
+                cmd.Connection.Open();
+                cmd.ExecuteNonQuery();
+                cmd.Connection.Close();
+            }
             return true;
         }
         catch {
@@ -141,9 +144,12 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             sqlp.Value = memo;
             sqlp = cmd.Parameters.Add("@FileImage", System.Data.SqlDbType.Image);
             sqlp.Value = bytes;
-            cmd.Connection.Open();
-            cmd.ExecuteNonQuery();
-            cmd.Connection.Close();
+            using (cmd.Connection)
+            {
+                cmd.Connection.Open();
+                cmd.ExecuteNonQuery();
+                cmd.Connection.Close();
+            }
             return true;
         }
         catch
@@ -169,9 +175,12 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             cmd.CommandText = cmdtext;
             sqlp = cmd.Parameters.Add("@Image", System.Data.SqlDbType.Image);
             sqlp.Value = bytes;
-            cmd.Connection.Open();
-            cmd.ExecuteNonQuery();
-            cmd.Connection.Close();
+            using (cmd.Connection)
+            {
+                cmd.Connection.Open();
+                cmd.ExecuteNonQuery();
+                cmd.Connection.Close();
+            }
             result = true;
         }
         catch
@@ -222,11 +231,11 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
                 {
                     if (isfirst2)
                     {
-                        b += "\"" + dc.ColumnName + "\":\"" + dr[dc.ColumnName].ToString() + "\"";
+                        b += "\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
                     }
                     else
                     {
-                        b += ",\"" + dc.ColumnName + "\":\"" + dr[dc.ColumnName].ToString() + "\"";
+                        b += ",\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
                     }
                     isfirst2 = false;
                 }
@@ -324,11 +333,11 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
                 {
                     if (isfirst2)
                     {
-                        b += "\"" + dc.ColumnName + "\":\"" + dr[dc.ColumnName].ToString() + "\"";
+                        b += "\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
                     }
                     else
                     {
-                        b += ",\"" + dc.ColumnName + "\":\"" + dr[dc.ColumnName].ToString() + "\"";
+                        b += ",\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
                     }
                     isfirst2 = false;
                 }

@@ -152,6 +152,12 @@ namespace Net48.Tests
             Assert.Equal("Y", res);
             Assert.Equal("管理员", ds.Tables[1].Rows[0]["c_Name"]);
             Assert.NotEmpty(ds.Tables[2].Rows);
+            // A user without a password logs in with an empty one only.
+            ws.getno("INSERT INTO B_SysUser (c_Code, c_Name, c_Pwd, c_Status) VALUES ('nopwd', 'n', NULL, N'正常')", ref res);
+            Assert.Null(ws.Userlogin("nopwd", "999", ref res));
+            Assert.Equal("用户名与密码不匹配!", res);
+            Assert.NotNull(ws.Userlogin("nopwd", "", ref res));
+            Assert.Equal("Y", res);
         }
 
         [Fact]
@@ -233,13 +239,14 @@ namespace Net48.Tests
         }
 
         [Fact]
-        public void S6_ZZ_CX_MarkOnlyOnEbsS()
+        public void S6_ZZ_CX_MarkOnEbsS()
         {
             svc.ZZ("ZZ001");
             svc.ZZ("ZZ002");
             svc.CX("CX001");
             Assert.Equal("S", svc.SQLSearchObj("SELECT c_EBS_Res FROM T_ZZ_Main WHERE c_Code = 'ZZ001'"));
-            Assert.Equal("", svc.SQLSearchObj("SELECT c_EBS_Res FROM T_ZZ_Main WHERE c_Code = 'ZZ002'"));
+            // ZZ002's item name holds a double quote, which goes into the JSON escaped.
+            Assert.Equal("S", svc.SQLSearchObj("SELECT c_EBS_Res FROM T_ZZ_Main WHERE c_Code = 'ZZ002'"));
             Assert.Equal("S", svc.SQLSearchObj("SELECT c_EBS_Res FROM T_CX_Main WHERE c_Code = 'CX001'"));
         }
 
