@@ -165,13 +165,16 @@ namespace ConsoleApplication3
             }
             else
             {
-                // The API's boolean return value is read but never checked. Success is judged only
-                // from Invoke, and errMsg is printed even when it is null.
+                // The API's boolean return value tells whether the voucher was taken; when not, errMsg
+                // is the reason and there is no voucher id.
                 bool result = System.Convert.ToBoolean(broker.GetReturnValue());
                 string errMsg = broker.GetResult("errMsg") as string;
-                Console.WriteLine("broker.GetResult：" + errMsg);
-                string resultVouchID = broker.GetResult("VouchId") as string;
-                Console.WriteLine("broker.GetResult：" + resultVouchID);
+                Console.WriteLine((result ? "broker.GetResult：" : "API返回失败，原因：") + errMsg);
+                if (result)
+                {
+                    string resultVouchID = broker.GetResult("VouchId") as string;
+                    Console.WriteLine("broker.GetResult：" + resultVouchID);
+                }
 
                 broker.Release();
 

@@ -88,9 +88,9 @@ namespace Net48.Tests
             string msg = string.Empty;
             Assert.True(EAI.Incept_Add("voucher", Voucher("办公用品"), "u8voucher_id", ref msg), msg);
             Assert.True(int.Parse(msg) > 0);
-            // A value with '&' goes into the XML as it is; the endpoint can't read it and says why.
-            Assert.False(EAI.Incept_Add("voucher", Voucher("A&B"), "u8voucher_id", ref msg));
-            Assert.StartsWith("导入失败", msg);
+            // A value with '&' or '<' goes into the XML escaped, and the endpoint takes it.
+            Assert.True(EAI.Incept_Add("voucher", Voucher("A&B <C>"), "u8voucher_id", ref msg), msg);
+            Assert.True(int.Parse(msg) > 0);
         }
 
         [Fact]

@@ -189,6 +189,7 @@ namespace CommonUF.EAI
         public static bool InceptToUF(string xml, ref string msg)
         {
             bool flag;
+            XMLHTTPClass http = null;
             try
             {
                 if (url == string.Empty)
@@ -197,14 +198,12 @@ namespace CommonUF.EAI
                     flag = false;
                     return flag;
                 }
-                XMLHTTPClass http = new XMLHTTPClass();
+                http = new XMLHTTPClass();
                 // Synchronous POST: the calling UI thread blocks until the import endpoint
                 // answers.
                 http.open("POST", url, false, null, null);
                 http.send(xml);
                 msg = http.responseText;
-                // Release runs only on the success path; an exception from open or send skips it.
-                if (Marshal.IsComObject(http)) Marshal.FinalReleaseComObject(http);
 
                 flag = true;
             }
@@ -212,6 +211,10 @@ namespace CommonUF.EAI
             {
                 msg = exception.Message;
                 flag = false;
+            }
+            finally
+            {
+                if (http != null && Marshal.IsComObject(http)) Marshal.FinalReleaseComObject(http);
             }
             return flag;
         }
@@ -232,9 +235,8 @@ namespace CommonUF.EAI
                 return false;
             }
             string str = string.Empty;
-            // The key is read only when nodename appears anywhere in the reply text, but then it
-            // must exist as an attribute on item or this throws.
-            if ((document.InnerXml.ToString().IndexOf(nodename) != -1) && (nodename != ""))
+            // The key is read only when nodename appears in the reply text as an attribute on item.
+            if ((document.InnerXml.ToString().IndexOf(nodename) != -1) && (nodename != "") && (node.Attributes[nodename] != null))
             {
                 str = node.Attributes[nodename].Value.ToString();
             }
@@ -378,14 +380,13 @@ namespace CommonUF.EAI
 
 
         /// <summary>
-        /// Each [ColumnName] placeholder gets the row value; DBNull becomes an empty string, and
-        /// values are inserted without XML escaping.
+        /// Each [ColumnName] placeholder gets the row value, XML-escaped; DBNull becomes an empty string.
         /// </summary>
         private static string GetXMLReplace(string xml, DataRow dr)
         {
             foreach (DataColumn dc in dr.Table.Columns)
             {
-                xml = xml.Replace("[" + dc.ColumnName + "]", dr[dc].ToString());
+                xml = xml.Replace("[" + dc.ColumnName + "]", System.Security.SecurityElement.Escape(dr[dc].ToString()));
             }
 
             return xml;
