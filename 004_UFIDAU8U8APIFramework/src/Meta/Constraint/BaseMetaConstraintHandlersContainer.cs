@@ -56,10 +56,11 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 foreach (XmlNode consHandlerNode in consHandlerNodeList)
                 {
 
-                    // Entries with a missing or blank constraintName or className are skipped
-                    // without any error.
+                    // Entries with a missing or blank constraintName or className, or with no
+                    // assemblyName, are skipped without any error.
                     if (consHandlerNode.Attributes["constraintName"] != null && !consHandlerNode.Attributes["constraintName"].Value.Trim().Equals("")
-                        && consHandlerNode.Attributes["className"] != null && !consHandlerNode.Attributes["className"].Value.Trim().Equals(""))
+                        && consHandlerNode.Attributes["className"] != null && !consHandlerNode.Attributes["className"].Value.Trim().Equals("")
+                        && consHandlerNode.Attributes["assemblyName"] != null)
                     {
                         // Names are lower-cased here, so "MaxLength" and "maxlength" map to the
                         // same key.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace UFIDA.U8.U8APIFramework.Meta.Constraint
 {
@@ -49,7 +50,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
 
         public bool Verify(object verfyItem,Dictionary<string, string> rules,out string errMessage )
         {
-            errMessage = "";
+            errMessage = this.errMessage = "";
             // An empty maxvalue rule means no limit. The rules dictionary must hold the "maxvalue"
             // key, or the indexer throws KeyNotFoundException.
             if (rules["maxvalue"].Equals(""))
@@ -61,9 +62,9 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 return true;
             }
 
-            // Parsed as int, so a rule such as "99.5" throws FormatException here instead of
-            // failing verification.
-            this.__maxValue = int.Parse(rules["maxvalue"]);
+            // Parsed as a double in the metadata's invariant form, so a rule such as "99.5" is a
+            // valid maximum.
+            this.__maxValue = double.Parse(rules["maxvalue"], CultureInfo.InvariantCulture);
 
             // This flag is never set in this class, so this branch does not return as things
             // stand.
@@ -83,7 +84,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 type != typeof(double) && type != typeof(decimal)
                 )
             {
-                errMessage = string.Format("MaxLengthConstraint 验证类型 必需是以下类型 \r\n{0}\r\n{1}\r\n{2}\r\n{3}\r\n{4}\r\n{5}\r\n{6}\r\n{7}\r\n{8}\r\n{9}\r\n{10}",
+                errMessage = this.errMessage = string.Format("MaxLengthConstraint 验证类型 必需是以下类型 \r\n{0}\r\n{1}\r\n{2}\r\n{3}\r\n{4}\r\n{5}\r\n{6}\r\n{7}\r\n{8}\r\n{9}\r\n{10}",
                     "Int16", "Int32", "Int64", "UInt16", "UInt32", "UInt64", "short", "long", "double", "decimal", "float");
                 return false;
             }
@@ -92,7 +93,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__maxValue < (Int16)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
@@ -100,7 +101,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__maxValue < (Int32)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
@@ -108,7 +109,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__maxValue < (Int64)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
@@ -116,7 +117,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__maxValue < (UInt16)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
@@ -124,7 +125,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__maxValue < (UInt32)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
@@ -132,7 +133,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__maxValue < (UInt64)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
@@ -140,7 +141,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__maxValue < (Single)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
@@ -148,7 +149,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__maxValue < (double)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
@@ -159,13 +160,12 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 // max of 100.
                 if (this.__maxValue < (double)(decimal)verfyItem)
                 {
-                    errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
+                    errMessage = this.errMessage = "MaxValueConstraint 约束，值不能大于 " + this.__maxValue;
                     return false;
                 }
             }
-            // This assignment writes to the out parameter only; the errMessage field read by
-            // VerifyFaileMessage is never assigned here.
-            errMessage = "满足 MaxValueConstraint 约束";
+            // Each message goes to the out parameter and to the field that VerifyFaileMessage reads.
+            errMessage = this.errMessage = "满足 MaxValueConstraint 约束";
             return true;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace UFIDA.U8.U8APIFramework.Meta.Constraint
 {
@@ -49,7 +50,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
 
         public bool Verify(object verfyItem,Dictionary<string, string> rules,out string errMessage )
         {
-            errMessage = "";
+            errMessage = this.errMessage = "";
             // An empty minvalue rule means no lower bound. The rules dictionary must hold the
             // "minvalue" key.
             if (rules["minvalue"].Equals(""))
@@ -61,9 +62,9 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 return true;
             }
 
-            // Parsed as int, so a fractional rule such as "0.5" throws FormatException. A rule
-            // that exceeds the int range also throws.
-            this.__minValue = int.Parse(rules["minvalue"]);
+            // Parsed as a double in the metadata's invariant form, so a fractional rule such as
+            // "0.5" is a valid minimum.
+            this.__minValue = double.Parse(rules["minvalue"], CultureInfo.InvariantCulture);
 
             // Set only by the Rule setter when its text does not parse as a double; in that case
             // the value passes unchecked.
@@ -83,7 +84,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 type != typeof(double) && type != typeof(decimal)
                 )
             {
-                errMessage = string.Format("MinValueConstraint 验证类型 必需是以下类型 \r\n{0}\r\n{1}\r\n{2}\r\n{3}\r\n{4}\r\n{5}\r\n{6}\r\n{7}\r\n{8}\r\n{9}",
+                errMessage = this.errMessage = string.Format("MinValueConstraint 验证类型 必需是以下类型 \r\n{0}\r\n{1}\r\n{2}\r\n{3}\r\n{4}\r\n{5}\r\n{6}\r\n{7}\r\n{8}\r\n{9}",
                     "Int16", "Int32", "Int64", "UInt16", "UInt32", "UInt64", "short", "long", "double", "decimal");
                 return false;
             }
@@ -92,7 +93,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__minValue > (Int16)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
@@ -100,7 +101,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__minValue > (Int32)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
@@ -108,7 +109,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__minValue > (Int64)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
@@ -116,7 +117,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__minValue > (UInt16)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
@@ -124,7 +125,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__minValue > (UInt32)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
@@ -132,7 +133,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__minValue > (UInt64)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
@@ -140,7 +141,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__minValue > (Single)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
@@ -148,7 +149,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (this.__minValue > (double)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
@@ -158,13 +159,12 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 // at the boundary.
                 if (this.__minValue > (double)(decimal)verfyItem)
                 {
-                    errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
+                    errMessage = this.errMessage = "MinValueConstraint 约束，值不能小于 " + this.__minValue;
                     return false;
                 }
             }
-            // Assigns the out parameter, not the field, so VerifyFaileMessage does not return this
-            // text.
-            errMessage = "满足 MinValueConstraint 约束";
+            // Each message goes to the out parameter and to the field that VerifyFaileMessage reads.
+            errMessage = this.errMessage = "满足 MinValueConstraint 约束";
             return true;
         }
 

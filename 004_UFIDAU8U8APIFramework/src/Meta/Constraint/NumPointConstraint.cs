@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace UFIDA.U8.U8APIFramework.Meta.Constraint
 {
@@ -28,7 +29,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
         /// </summary>
         public bool Verify(object verfyItem, Dictionary<string, string> rules, out string errMessage)
         {
-            errMessage = "";
+            errMessage = this.errMessage = "";
 
             // An empty numpoint means no limit.
             if (rules["numpoint"].Equals(""))
@@ -53,7 +54,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
 
             if (verfyItem == null)
             {
-                errMessage = "NumPointConstraint 无法验证 null 值!";
+                errMessage = this.errMessage = "NumPointConstraint 无法验证 null 值!";
                 return false;
             }
 
@@ -70,23 +71,22 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
 
             int myNumPoint = 0;
 
-            // Digits are counted from the ToString text. For example, 3.14159 has its point at
-            // index 1 and length 7, giving 7 - 1 - 1 = 5 digits. If the culture uses a comma
-            // separator, or the text is in exponent form such as 1E-05, no "." is found and the
-            // count is 0.
-            int myPosition = verfyItem.ToString().IndexOf(".");
+            // Digits are counted from the invariant text, whatever the culture. For example,
+            // 3.14159 has its point at index 1 and length 7, giving 7 - 1 - 1 = 5 digits. If the
+            // text is in exponent form such as 1E-05, no "." is found and the count is 0.
+            int myPosition = Convert.ToString(verfyItem, CultureInfo.InvariantCulture).IndexOf(".");
             if (myPosition != -1)
             {
-                myNumPoint = verfyItem.ToString().Length - myPosition - 1;
+                myNumPoint = Convert.ToString(verfyItem, CultureInfo.InvariantCulture).Length - myPosition - 1;
             }
 
             if (myNumPoint > NumPoint)
             {
-                errMessage = "NumPointConstraint 约束,小数位置必需为 : " + NumPoint;
+                errMessage = this.errMessage = "NumPointConstraint 约束,小数位置必需为 : " + NumPoint;
                 return false;
             }
 
-            errMessage = "满足 NumPointConstraint 约束";
+            errMessage = this.errMessage = "满足 NumPointConstraint 约束";
 
             return true;
         }

@@ -36,9 +36,9 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
 
         /// <summary>
         /// Converts a value to the CLR type that matches the item type: Int32 for integer kinds,
-        /// Double for numeric kinds, DateTime for date kinds. If the conversion throws, the
-        /// original value is returned unchanged, so the type checks below see the unconverted
-        /// value.
+        /// Double for the double kinds, Decimal for Number and Price, DateTime for date kinds. If
+        /// the conversion throws, or an integer kind would drop a fraction, the original value is
+        /// returned unchanged, so the type checks below see the unconverted value.
         /// </summary>
         object ConvertToRealValue(object value,VoucherItemType vtype)
         {
@@ -50,13 +50,18 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                     case VoucherItemType.Integer:
                     case VoucherItemType.UInteger:
                         rltValue = Convert.ToInt32(value);
+                        if ((value is double || value is float || value is decimal) && Convert.ToDecimal(value) != (int)rltValue)
+                            rltValue = value;
                         break;
 
                     case VoucherItemType.Double:
                     case VoucherItemType.UDouble:
+                        rltValue = Convert.ToDouble(value);
+                        break;
+
                     case VoucherItemType.Number:
                     case VoucherItemType.Price:
-                        rltValue = Convert.ToDouble(value);
+                        rltValue = Convert.ToDecimal(value);
                         break;
 
                     case VoucherItemType.Date:
@@ -203,6 +208,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                                                     && aType != typeof(UInt64)
                                                     && aType != typeof(short)
                                                     && aType != typeof(long)
+                                                    && aType != typeof(decimal)
                                                     )
                             {
                                 errMessage = "VoucherTypeConstraint 验证失败，参数值必须为 Number 类型或与之兼容的类型";
@@ -249,6 +255,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                               )
                         {
                             errMessage = "VoucherTypeConstraint 验证失败，参数值必须大于零";
+                            return false;
                         }
 
                         break;
@@ -276,6 +283,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                               )
                         {
                             errMessage = "VoucherTypeConstraint 验证失败，参数值必须大于零";
+                            return false;
                         }
 
                         break;

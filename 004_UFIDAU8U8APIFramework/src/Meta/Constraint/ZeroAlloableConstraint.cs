@@ -48,7 +48,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
         public bool Verify(object verfyItem, Dictionary<string, string> rules, out string errMessage)
         {
             __verified = true;
-            errMessage = "";
+            errMessage = this.errMessage = "";
 
             __zeroAllowable = rules["bzeroallowable"] == "1";
 
@@ -61,7 +61,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             // When zero is not allowed, null and empty values fail as well.
             if (verfyItem == null || verfyItem == "")
             {
-                errMessage = "ZeroAlloableConstraint 不允许 null 值!";
+                errMessage = this.errMessage = "ZeroAlloableConstraint 不允许 null 值!";
                 return false;
             }
 
@@ -83,7 +83,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 && aType != typeof(string)
                 )
             {
-                errMessage = string.Format(
+                errMessage = this.errMessage = string.Format(
                     "ZeroAlloableConstraint 验证类型 必需是以下类型 \r\n{0}\r\n{1}\r\n{2}\r\n{3}\r\n{4}\r\n{5}\r\n{6}\r\n{7}\r\n{8}\r\n{9}\r\n{10}\r\n{11}",
                      "Int16",
                      "Int32",
@@ -106,7 +106,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if ((Int16)verfyItem == 0)
                 {
-                    errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
+                    errMessage = this.errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
                     return false;
                 }
             }
@@ -114,7 +114,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if ((Int32)verfyItem == 0)
                 {
-                    errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
+                    errMessage = this.errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
                     return false;
                 }
             }
@@ -122,7 +122,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if ((Int64)0 == ((Int64)verfyItem))
                 {
-                    errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
+                    errMessage = this.errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
                     return false;
                 }
             }
@@ -130,7 +130,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if ((UInt16)verfyItem == 0)
                 {
-                    errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
+                    errMessage = this.errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
                     return false;
                 }
             }
@@ -138,7 +138,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if ((UInt32)verfyItem == 0)
                 {
-                    errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
+                    errMessage = this.errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
                     return false;
                 }
             }
@@ -146,7 +146,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             {
                 if (0 == (UInt64)verfyItem)
                 {
-                    errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
+                    errMessage = this.errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
                     return false;
                 }
             }
@@ -155,7 +155,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 //判断浮点数为非零
                 if (Math.Abs(Convert.ToDouble(verfyItem)) < double.Epsilon)
                 {
-                    errMessage = "ZeroAlloableConstraint 约束，值不能等于零或作为浮点数及其接近于零";
+                    errMessage = this.errMessage = "ZeroAlloableConstraint 约束，值不能等于零或作为浮点数及其接近于零";
                     return false;
                 }
             }
@@ -164,12 +164,12 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
                 // For strings, only the empty string fails. The text "0" passes.
                 if (verfyItem.ToString().Equals(""))
                 {
-                    errMessage = "ZeroAlloableConstraint 不允许空字符串!";
+                    errMessage = this.errMessage = "ZeroAlloableConstraint 不允许空字符串!";
                     return false;
                 }   
             }
 
-            errMessage = "满足 ZeroAlloableConstraint 约束";
+            errMessage = this.errMessage = "满足 ZeroAlloableConstraint 约束";
             return true;
         }
 
