@@ -331,9 +331,7 @@ namespace UFIDA.U8.U8APIFramework.Meta
         {
             get
             {
-                // The dictionary is created when the object is built, so this returns true even
-                // when there are no sub tables.
-                if (__subEntityMetas != null)
+                if (__subEntityMetas.Count > 0)
                 {
                     return true;
                 }

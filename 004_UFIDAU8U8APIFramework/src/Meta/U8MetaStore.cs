@@ -33,19 +33,22 @@ namespace UFIDA.U8.U8APIFramework.Meta
             new Dictionary<string, EntityMeta>();
         private static EntityMeta GetEntityMeta(string cardNumber, bool isHeader)
         {
-            // The first check is done without the lock, and the check is repeated inside the lock
-            // so only one thread builds and adds a given card.
-            if (__uapEntityMetas.ContainsKey(cardNumber))
+            // Both checks read the cache under the lock that the adders take; the check is
+            // repeated before the build so only one thread builds and adds a given card.
+            lock (__uapEntityMetas)
             {
-                if (isHeader)
+                if (__uapEntityMetas.ContainsKey(cardNumber))
                 {
-                    return __uapEntityMetas[cardNumber];
-                }
-                else
-                {
-                    // Non-header requests return only the first sub table of the cached head,
-                    // which is null if it has no sub tables.
-                    return __uapEntityMetas[cardNumber].SubEntityMeta;
+                    if (isHeader)
+                    {
+                        return __uapEntityMetas[cardNumber];
+                    }
+                    else
+                    {
+                        // Non-header requests return only the first sub table of the cached head,
+                        // which is null if it has no sub tables.
+                        return __uapEntityMetas[cardNumber].SubEntityMeta;
+                    }
                 }
             }
             lock (__uapEntityMetas)
@@ -125,9 +128,12 @@ namespace UFIDA.U8.U8APIFramework.Meta
         /// <returns></returns>
         public static ExtensionBOMeta GetExtensionBOMeta(int metaId)
         {
-            if (__extBOMetas.ContainsKey(metaId))
+            lock (__extBOMetas)
             {
-                return __extBOMetas[metaId];
+                if (__extBOMetas.ContainsKey(metaId))
+                {
+                    return __extBOMetas[metaId];
+                }
             }
             lock (__extBOMetas)
             {
@@ -170,8 +176,14 @@ namespace UFIDA.U8.U8APIFramework.Meta
         /// </summary>
         public static void Release()
         {
-            __uapEntityMetas.Clear();
-            __extBOMetas.Clear();
+            lock (__uapEntityMetas)
+            {
+                __uapEntityMetas.Clear();
+            }
+            lock (__extBOMetas)
+            {
+                __extBOMetas.Clear();
+            }
         }
     }
 
