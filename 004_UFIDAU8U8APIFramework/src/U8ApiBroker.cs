@@ -185,8 +185,8 @@ namespace UFIDA.U8.U8APIFramework
                         }
                     }
                 // An extension entity can be filled from XML text, a .NET XmlDocument, an MSXML2
-                // DOMDocument, or an entity object. Each form ends up in the existing parameter
-                // object.
+                // DOMDocument, or an entity object, which end up in the existing parameter object,
+                // or from an extension object, which is set as the parameter as SetExtBoParam does.
                 case "extensionentity":
                     {
                         if (value is String)
@@ -211,7 +211,7 @@ namespace UFIDA.U8.U8APIFramework
                         }
                         else if (value is Parameter.ExtensionBusinessObject)
                         {
-                            parameter = (value as Parameter.ExtensionBusinessObject);
+                            this.SetExtBoParam(parameterName, value as Parameter.ExtensionBusinessObject);
                         }
                         else
                         {

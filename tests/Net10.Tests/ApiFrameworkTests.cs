@@ -1,7 +1,9 @@
 // Jobs A1–A8 of the 004 API framework and C1 of the 003 console, on the SQL Server stand-in
 // (the material-out card '11' and the extension BO 1 of db/schema.sql).
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -10,8 +12,10 @@ using SelsaRo.AIF.MOM.Common.MessageObjectModel;
 using UFIDA.U8.MomServiceCommon;
 using UFIDA.U8.U8APIFramework;
 using UFIDA.U8.U8APIFramework.Meta;
+using UFIDA.U8.U8APIFramework.Meta.Constraint;
 using UFIDA.U8.U8APIFramework.Parameter;
 using UFIDA.U8.U8MOMAPIFramework;
+using UFIDA.U8.U8MOMAPIFramework.MomParameter;
 using Xunit;
 
 namespace Net10.Tests
@@ -71,12 +75,30 @@ namespace Net10.Tests
         }
 
         [Fact]
+        public void A1_Broker_ExtensionObjectReachesItsParameterAndClonesApart()
+        {
+            U8EnvContext env = Login();
+            U8ApiBroker broker = new U8ApiBroker("U8API/MaterialOutExt/Save", env);
+            ExtensionBusinessObject given = new ExtensionBusinessObject(Factory().CreateExtensionBussinessEntity(1));
+            given[0]["ccode"] = "0002";
+            broker.AssignNormalValue("ExtBO", given);
+            Assert.Equal("0002", broker.GetExtBoEntity("ExtBO")[0]["ccode"]);
+
+            ExtensionBusinessObject stored = broker.GetExtBoParam("ExtBO");
+            IMomParameter other = new U8ApiBroker("U8API/MaterialOutExt/Save", env).GetExtBoParam("ExtBO").MomParameter;
+            ExtensionBusinessObject copy = stored.Clone(other);
+            Assert.NotSame(other, stored.MomParameter);
+            Assert.Same(other, copy.MomParameter);
+        }
+
+        [Fact]
         public void A2_BOFactory_BuildsFromTheCardAndRefusesEmptyInput()
         {
             BOFactory factory = new BOFactory();
             Assert.Throws<MomSysException>(() => factory.Init(""));
             factory.Init(Login().U8Login);
             Assert.Equal("MaterialOutBody", factory.CreateBussinessObject("11", false).EntityMeta.Name);
+            Assert.False(factory.CreateBussinessObject("11", false).EntityMeta.HasSubEntity);
             Assert.Equal(new[] { "Rows" }, factory.CreateExtensionBussinessEntity(1).SubBONames);
         }
 
@@ -124,6 +146,36 @@ namespace Net10.Tests
         }
 
         [Fact]
+        public void A3_RecordsetXml_InvariantValuesAndAStoredSchemaWithoutData()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                BusinessObject head = Factory().CreateBussinessObject("11", true);
+                head[0]["ddate"] = new DateTime(2017, 6, 1);
+                head[0]["imquantity"] = 3.5;
+                string xml = head.ToString();
+                Assert.Contains("ddate=\"2017-06-01T00:00:00\"", xml);
+                Assert.Contains("imquantity=\"3.5\"", xml);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            BusinessObject body = Factory().CreateBussinessObject("11", false);
+            XmlNamespaceManager ns = new XmlNamespaceManager(new NameTable());
+            ns.AddNamespace("rs", "urn:schemas-microsoft-com:rowset");
+            XmlNode data = body.EntityMeta.MetaSchema.SelectSingleNode("//rs:data", ns);
+            data.ParentNode.RemoveChild(data);
+            body[0]["cinvcode"] = "M-2";
+            BusinessObject copy = Factory().CreateBussinessObject("11", false);
+            copy.Deserialize(body.ToString());
+            Assert.Equal("M-2", copy[0]["cinvcode"]);
+        }
+
+        [Fact]
         public void A4_ExtensionEntity_XmlAndTablesWithItsSubEntity()
         {
             ExtensionBusinessEntity ext = Factory().CreateExtensionBussinessEntity(1);
@@ -145,6 +197,16 @@ namespace Net10.Tests
             Assert.Equal("M-1", ds.Tables["MaterialOutBody"].Rows[0]["cinvcode"]);
             ADODB.RecordsetClass rs = back.ToRecordset();
             Assert.Equal(3.5, rs.Fields["imquantity"].Value);
+        }
+
+        [Fact]
+        public void A4_ExtensionEntity_ValueWithMarkupCharactersReadsBack()
+        {
+            ExtensionBusinessEntity ext = Factory().CreateExtensionBussinessEntity(1);
+            ext[0]["ccode"] = "A<1> & \"B\"";
+            ExtensionBusinessEntity back = Factory().CreateExtensionBussinessEntity(1);
+            back.Deserialize(ext.Serialize());
+            Assert.Equal("A<1> & \"B\"", back[0]["ccode"]);
         }
 
         [Fact]
@@ -212,6 +274,35 @@ namespace Net10.Tests
             }
             Assert.False(text.Verify("abcd", out error));
             Assert.StartsWith("MaxLengthConstraint", error);
+        }
+
+        [Fact]
+        public void A7_FieldConstraints_FractionalBoundsAndEachNumericKind()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<t><item attributeid='a' fieldname='q' voucheritemtype='4' maxvalue='99.5' minvalue='0.5'/>"
+                + "<item attributeid='b' fieldname='u' voucheritemtype='3'/><item attributeid='c' fieldname='d' voucheritemtype='5'/>"
+                + "<item attributeid='d' fieldname='n' voucheritemtype='15'/><item attributeid='e' fieldname='p' voucheritemtype='16'/></t>");
+            XmlNodeList items = doc.DocumentElement.ChildNodes;
+            FieldMeta bounded = new FieldMeta(items[0]);
+            string error;
+            Assert.True(bounded.Verify(99.5, out error));
+            Assert.False(bounded.Verify(99.75, out error));
+            Assert.StartsWith("MaxValueConstraint", error);
+            Assert.False(bounded.Verify(0.25, out error));
+            Assert.StartsWith("MinValueConstraint", error);
+
+            // Zero for the unsigned kinds is refused; a Number or Price value passes.
+            Assert.False(new FieldMeta(items[1]).Verify(0, out error));
+            Assert.StartsWith("VoucherTypeConstraint", error);
+            Assert.False(new FieldMeta(items[2]).Verify(0.0, out error));
+            Assert.StartsWith("VoucherTypeConstraint", error);
+            Assert.True(new FieldMeta(items[3]).Verify(12.5, out error));
+            Assert.True(new FieldMeta(items[4]).Verify(12.5, out error));
+
+            ZeroAlloableConstraint zero = new ZeroAlloableConstraint();
+            Assert.False(zero.Verify(0, new Dictionary<string, string> { { "bzeroallowable", "0" } }, out error));
+            Assert.Equal(error, zero.VerifyFaileMessage);
         }
 
         [Fact]

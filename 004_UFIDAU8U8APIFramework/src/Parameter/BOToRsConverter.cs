@@ -3,6 +3,7 @@ using UFIDA.U8.U8APIFramework.Meta;
 using System.Xml;
 using System.Data.OleDb;
 using System.IO;
+using System.Globalization;
 using UFIDA.U8.MomServiceCommon;
 
 namespace UFIDA.U8.U8APIFramework.Parameter
@@ -51,7 +52,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                 
                 U8APILogger.WriteLog("添加data节点");
                 // 添加data节点
-                recordsetData = doc.CreateElement("data", "rs");
+                recordsetData = doc.CreateElement("rs", "data", "urn:schemas-microsoft-com:rowset");
                 doc.DocumentElement.AppendChild(recordsetData);
             }
             U8APILogger.WriteLog("构造BO数据");
@@ -284,9 +285,9 @@ namespace UFIDA.U8.U8APIFramework.Parameter
 	                    }
 	                    else
 	                    {
-	                        // The value is written with its own ToString, so dates and numbers use
-	                        // the current culture's format.
-	                        writer.WriteAttributeString(field.Name,value.ToString());
+	                        // Dates are written in the recordset's ISO form and other values in the
+	                        // invariant culture's format, whatever the current culture.
+	                        writer.WriteAttributeString(field.Name, value is DateTime ? ((DateTime)value).ToString("s", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture));
 	                    }
                     }
                     else

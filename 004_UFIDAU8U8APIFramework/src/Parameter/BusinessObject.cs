@@ -11,6 +11,7 @@ using System.Data;
 using ADODB;
 using System.Collections;
 using System.Xml.XPath;
+using System.Globalization;
 
 namespace UFIDA.U8.U8APIFramework.Parameter
 {
@@ -172,9 +173,10 @@ namespace UFIDA.U8.U8APIFramework.Parameter
 
         #region ------------- 外部的 ---------------
         /// <summary>
-        /// Built lazily and cached. If the MOM parameter has a value, it is used only when that
-        /// value is a DOMDocument; otherwise __domObj stays null and is checked again on the next
-        /// access. The BO is converted only when there is no parameter value at all.
+        /// If the MOM parameter has a value, it is used and cached only when that value is a
+        /// DOMDocument; otherwise __domObj stays null and is checked again on the next access. When
+        /// there is no parameter value at all, the BO is converted afresh on each access, so rows
+        /// added or changed since the last access show.
         /// </summary>
         private DOMDocument DOMDocument
         {
@@ -191,7 +193,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     }
                     else
                     {
-                        __domObj = BOToRsConverter.ConvertToRSDOM(this);
+                        return BOToRsConverter.ConvertToRSDOM(this);
                     }
                 }
                 return __domObj;
@@ -314,6 +316,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
             if (e.ReturnType == XPathResultType.NodeSet)
             {
                 //此处是为了防止其他调用drainDOM等方法时，因元数据中有不为空的值时再次调用NeedCheck检查。因为BO的元数据时和NC中的trees中一致
+                bool needCheck = this.__entityMeta.NeedCheck;
                 this.__entityMeta.NeedCheck = false;
                 XPathNodeIterator iter = xpn.Select(e);
                 //首先清空所有数据
@@ -342,7 +345,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     }
                 }
                 //还原
-                this.__entityMeta.NeedCheck = true;
+                this.__entityMeta.NeedCheck = needCheck;
             }
         }
 
@@ -374,7 +377,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     break;
                 case "float":
                     double fTmp = 0;
-                    if (double.TryParse(valueStr, out fTmp))
+                    if (double.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fTmp))
                     {
                         value = fTmp;
                     }
@@ -388,7 +391,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     break;
                 case "number":
                     decimal nTmp = 0;
-                    if (decimal.TryParse(valueStr, out nTmp))
+                    if (decimal.TryParse(valueStr, NumberStyles.Number, CultureInfo.InvariantCulture, out nTmp))
                     {
                         value = nTmp;
                     }

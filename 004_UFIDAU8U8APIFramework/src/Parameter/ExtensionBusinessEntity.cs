@@ -487,10 +487,9 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                                 }
                                 else
                                 {
-                                    // Values are written without XML escaping, so a value
-                                    // containing ", < or & produces XML that Deserialize cannot
-                                    // load.
-                                    XML += fieldValue;
+                                    // Values are XML-escaped, so a value containing ", < or &
+                                    // reads back as it was written.
+                                    XML += System.Security.SecurityElement.Escape(fieldValue);
                                 }
                             }
                             XML += '\"';

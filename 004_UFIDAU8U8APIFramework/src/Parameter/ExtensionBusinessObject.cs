@@ -324,10 +324,11 @@ namespace UFIDA.U8.U8APIFramework.Parameter
         /// <returns>返回复制出来的扩展BO对象</returns>
         public ExtensionBusinessObject Clone(IMomParameter momParameter)
         {
-            // This does not copy anything. It rebinds this instance to the given parameter and
-            // returns the same object, so both references see the same state.
-            this._momParameter = momParameter;
-            return this;
+            // A shallow copy bound to the given parameter; this instance keeps its own parameter,
+            // and both share the same extension entity.
+            ExtensionBusinessObject clone = (ExtensionBusinessObject)this.MemberwiseClone();
+            clone._momParameter = momParameter;
+            return clone;
         }
 
         public string Serialize()
