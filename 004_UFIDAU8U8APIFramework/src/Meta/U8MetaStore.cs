@@ -33,8 +33,8 @@ namespace UFIDA.U8.U8APIFramework.Meta
             new Dictionary<string, EntityMeta>();
         private static EntityMeta GetEntityMeta(string cardNumber, bool isHeader)
         {
-            // Both checks read the cache under the lock that the adders take; the check is
-            // repeated before the build so only one thread builds and adds a given card.
+            // The cache is read under the lock that the adders take, so only one thread builds and
+            // adds a given card.
             lock (__uapEntityMetas)
             {
                 if (__uapEntityMetas.ContainsKey(cardNumber))
@@ -47,20 +47,6 @@ namespace UFIDA.U8.U8APIFramework.Meta
                     {
                         // Non-header requests return only the first sub table of the cached head,
                         // which is null if it has no sub tables.
-                        return __uapEntityMetas[cardNumber].SubEntityMeta;
-                    }
-                }
-            }
-            lock (__uapEntityMetas)
-            {
-                if (__uapEntityMetas.ContainsKey(cardNumber))
-                {
-                    if (isHeader)
-                    {
-                        return __uapEntityMetas[cardNumber];
-                    }
-                    else
-                    {
                         return __uapEntityMetas[cardNumber].SubEntityMeta;
                     }
                 }
@@ -128,13 +114,6 @@ namespace UFIDA.U8.U8APIFramework.Meta
         /// <returns></returns>
         public static ExtensionBOMeta GetExtensionBOMeta(int metaId)
         {
-            lock (__extBOMetas)
-            {
-                if (__extBOMetas.ContainsKey(metaId))
-                {
-                    return __extBOMetas[metaId];
-                }
-            }
             lock (__extBOMetas)
             {
                 if (__extBOMetas.ContainsKey(metaId))
