@@ -10,29 +10,29 @@ public class WebService : System.Web.Services.WebService
 {
     public WebService()
     {
-        x.Init(ConfigurationManager.ConnectionStrings["DB"].ConnectionString);//初始化连接字符串
+        SqlHelper.Init(ConfigurationManager.ConnectionStrings["DB"].ConnectionString);//初始化连接字符串
     }
 
     [WebMethod]
     public bool DataSave(System.Data.DataSet dsSource, ref string exstr)
     {
-        return x.DataSave(dsSource, ref exstr);
+        return SqlHelper.DataSave(dsSource, ref exstr);
     }
 
     [WebMethod]
     public System.Data.DataSet getds(string sqlstr, ref string exstr)
     {
-        return x.getds(sqlstr, ref exstr);
+        return SqlHelper.getds(sqlstr, ref exstr);
     }
     [WebMethod]
     public int getno(string sqlstr, ref string exstr)
     {
-        return x.getno(sqlstr, ref exstr);
+        return SqlHelper.getno(sqlstr, ref exstr);
     }
     [WebMethod]
     public string getstring(string sqlstr, ref string exstr)
     {
-        return x.getstring(sqlstr, ref exstr);
+        return SqlHelper.getstring(sqlstr, ref exstr);
     }
     [WebMethod]
     public System.Data.DataSet Userlogin(string username, string usercode, ref string m_res)
@@ -44,7 +44,7 @@ public class WebService : System.Web.Services.WebService
             return null;
         }
 
-        string s = @"
+        string sql = @"
 IF NOT EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}')
 BEGIN
     SELECT '用户名不存在!'
@@ -69,9 +69,9 @@ BEGIN
 END
 ";
 
-        s = string.Format(s, (username ?? "").Replace("'", "''"), xx.Md5.x.GetMD5(usercode), xx.Md5.x.GetMD5(""));
+        sql = string.Format(sql, (username ?? "").Replace("'", "''"), xx.Md5.Md5Helper.GetMD5(usercode), xx.Md5.Md5Helper.GetMD5(""));
 
-        System.Data.DataSet ds = x.getds(s);
+        System.Data.DataSet ds = SqlHelper.getds(sql);
 
         string res = ds.Tables[0].Rows[0][0].ToString();
         if (res == "Y")

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace xx.Md5
 {
-    public class x
+    public class Md5Helper
     {
         /// <summary>
         /// The hash in which B_SysUser.c_Pwd is kept: MD5 of the UTF-8 text, 32 upper-case hex digits.

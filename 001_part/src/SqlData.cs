@@ -7,7 +7,7 @@ namespace xx.SqlData
     /// <summary>
     /// WebService's data calls on the connection string Init was given; errors come back in exstr.
     /// </summary>
-    public class x
+    public class SqlHelper
     {
         private static string conn = string.Empty;
 
