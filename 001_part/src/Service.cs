@@ -26,8 +26,7 @@ public class Service : System.Web.Services.WebService
     public Service()
     {
         DBService.m_conn = System.Configuration.ConfigurationManager.ConnectionStrings["DB"].ConnectionString;
-        CommonAll.DataWeb.Service _svr = new CommonAll.DataWeb.Service();
-        BizCommon.DataWebService = _svr;
+        BizCommon.DataWebService = new CommonAll.DataWeb.Service();
         BizCommon.DLLReg();
         BizCommon.DataWebService = null;
     }
@@ -115,8 +114,7 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
         {
             string sql = "SELECT  TOP 1 FileImage FROM [{0}] WHERE [ID] = {1}";
             sql = string.Format(sql, table.Replace("]", "]]"), id);
-            byte[] image = (byte[])BizCommon.SQLSearch(sql).Tables[0].Rows[0][0];
-            return image;
+            return (byte[])BizCommon.SQLSearch(sql).Tables[0].Rows[0][0];
         }
         catch
         {
@@ -164,7 +162,6 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
         string cmdtext;
         SqlCommand cmd;
         SqlParameter sqlp;
-        Boolean result;
         try
         {
             cmdtext = @"UPDATE {0} SET {1} = @Image WHERE {3} = '{2}'";
@@ -181,13 +178,12 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
                 cmd.ExecuteNonQuery();
                 cmd.Connection.Close();
             }
-            result = true;
+            return true;
         }
         catch
         {
-            result = false;
+            return false;
         }
-        return result;
     }
 
     private static string QuoteName(string name)
@@ -211,7 +207,7 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             {
                 return;
             }
-            var b = @"
+            var json = @"
 {
 ""P_MIS_MAIN_Input"": {""@xmlns"":""http://erp.example:8001/webservices/rest/CUX_INV_PKG/P_MIS_MAIN/"",""RESTHeader"": {""@xmlns"":""http://erp.example:8001/webservices/rest/CUX_INV_PKG/header"",""Responsibility"":""APPLICATION_DEVELOPER"",""RespApplication"":""FND"",""SecurityGroup"":""STANDARD"",""NLSLanguage"":""SIMPLIFIED CHINESE"",""Org_Id"":""81""},""InputParameters"": {""P_TYPE"":"""",""P_DATA"": {""listdata"":[";
             //格式化查询出来的数据
@@ -220,29 +216,29 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             {
                 if (isfirst)
                 {
-                    b += "{";
+                    json += "{";
                 }
                 else
                 {
-                    b += ",{";
+                    json += ",{";
                 }
                 bool isfirst2 = true;
                 foreach (DataColumn dc in ds.Tables[0].Columns)
                 {
                     if (isfirst2)
                     {
-                        b += "\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
+                        json += "\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
                     }
                     else
                     {
-                        b += ",\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
+                        json += ",\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
                     }
                     isfirst2 = false;
                 }
-                b += "}\n";
+                json += "}\n";
                 isfirst = false;
             }
-            b += @"
+            json += @"
 ]}}}}
 ";
           string url = ConfigurationManager.AppSettings["EbsUrl"];
@@ -251,7 +247,7 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             httpWebRequest.Accept = "application/json";
             httpWebRequest.ContentType = "application/json";
             httpWebRequest.Credentials = new NetworkCredential("<username>", "<password>");
-            byte[] bytes = Encoding.UTF8.GetBytes(b);
+            byte[] bytes = Encoding.UTF8.GetBytes(json);
             httpWebRequest.ContentLength = bytes.Length;
             Stream stream;
             try
@@ -278,13 +274,13 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
 
           StreamReader streamReader = new StreamReader(responseStream);
 
-          string str2 = streamReader.ReadToEnd();
+          string responseText = streamReader.ReadToEnd();
 
           streamReader.Close();
 
           string res = "\"X_RETURN_STATUS\" : \"S\",";
 
-          if (str2.Contains(res))
+          if (responseText.Contains(res))
           {
               //成功之后记录操作
               string rmemo = @"UPDATE T_ZZ_Main SET c_EBS_Res = 'S' WHERE c_Code = '{0}'";
@@ -313,7 +309,7 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             {
                 return;
             }
-            var b = @"
+            var json = @"
 {
 ""P_MIS_MAIN_Input"": {""@xmlns"":""http://erp.example:8001/webservices/rest/CUX_INV_PKG/P_MIS_MAIN/"",""RESTHeader"": {""@xmlns"":""http://erp.example:8001/webservices/rest/CUX_INV_PKG/header"",""Responsibility"":""APPLICATION_DEVELOPER"",""RespApplication"":""FND"",""SecurityGroup"":""STANDARD"",""NLSLanguage"":""SIMPLIFIED CHINESE"",""Org_Id"":""81""},""InputParameters"": {""P_TYPE"":"""",""P_DATA"": {""listdata"":[";
             //格式化查询出来的数据
@@ -322,29 +318,29 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
             {
                 if (isfirst)
                 {
-                    b += "{";
+                    json += "{";
                 }
                 else
                 {
-                    b += ",{";
+                    json += ",{";
                 }
                 bool isfirst2 = true;
                 foreach (DataColumn dc in ds.Tables[0].Columns)
                 {
                     if (isfirst2)
                     {
-                        b += "\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
+                        json += "\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
                     }
                     else
                     {
-                        b += ",\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
+                        json += ",\"" + dc.ColumnName + "\":\"" + HttpUtility.JavaScriptStringEncode(dr[dc.ColumnName].ToString()) + "\"";
                     }
                     isfirst2 = false;
                 }
-                b += "}\n";
+                json += "}\n";
                 isfirst = false;
             }
-            b += @"
+            json += @"
 ]}}}}
 ";
           string url = ConfigurationManager.AppSettings["EbsUrl"];
@@ -353,7 +349,7 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
           httpWebRequest.Accept = "application/json";
           httpWebRequest.ContentType = "application/json";
           httpWebRequest.Credentials = new NetworkCredential("<username>", "<password>");
-          byte[] bytes = Encoding.UTF8.GetBytes(b);
+          byte[] bytes = Encoding.UTF8.GetBytes(json);
           httpWebRequest.ContentLength = bytes.Length;
           Stream stream;
           try
@@ -380,13 +376,13 @@ VALUES( @Code,@Name,@Type,@Memo,@FileName,@FileImage)";
           
           StreamReader streamReader = new StreamReader(responseStream);
           
-          string str2 = streamReader.ReadToEnd();
+          string responseText = streamReader.ReadToEnd();
           
           streamReader.Close();
           
           string res = "\"X_RETURN_STATUS\" : \"S\",";
           
-          if (str2.Contains(res))
+          if (responseText.Contains(res))
           {
               //成功之后记录操作
               string rmemo = @"UPDATE T_CX_Main SET c_EBS_Res = 'S' WHERE c_Code = '{0}'";
