@@ -133,23 +133,23 @@ namespace UFIDA.U8.U8APIFramework.Meta
             if (primaryKey.Trim().Length > 0)
             {
                 System.Xml.XmlDocument tmp = new System.Xml.XmlDocument();
-                XmlNode xmlAttribute = tmp.CreateNode(XmlNodeType.Element, "item", null);
+                XmlNode itemNode = tmp.CreateNode(XmlNodeType.Element, "item", null);
 
-                System.Xml.XmlAttribute id1 = tmp.CreateAttribute("attributeid");
+                System.Xml.XmlAttribute attributeIdAttr = tmp.CreateAttribute("attributeid");
                 // The key field's id is the table id with "_A0000" added, for example "T1" becomes
                 // "T1_A0000".
-                id1.Value = id + "_A0000";
-                xmlAttribute.Attributes.Prepend(id1); 
+                attributeIdAttr.Value = id + "_A0000";
+                itemNode.Attributes.Prepend(attributeIdAttr); 
 
-                System.Xml.XmlAttribute v1 = tmp.CreateAttribute("fieldname");
-                v1.Value = primaryKey;
-                xmlAttribute.Attributes.Append(v1);
+                System.Xml.XmlAttribute fieldNameAttr = tmp.CreateAttribute("fieldname");
+                fieldNameAttr.Value = primaryKey;
+                itemNode.Attributes.Append(fieldNameAttr);
 
-                System.Xml.XmlAttribute d2 = tmp.CreateAttribute("carditemname");
-                d2.Value = "主键";
-                xmlAttribute.Attributes.Append(d2);
+                System.Xml.XmlAttribute cardItemNameAttr = tmp.CreateAttribute("carditemname");
+                cardItemNameAttr.Value = "主键";
+                itemNode.Attributes.Append(cardItemNameAttr);
 
-                System.Xml.XmlAttribute F3 = tmp.CreateAttribute("voucheritemtype");
+                System.Xml.XmlAttribute itemTypeAttr = tmp.CreateAttribute("voucheritemtype");
                 string pkType = xmlData.Attributes["primarykeytype"].Value;
                 // An empty or "int" key type maps to item type "2" and "string" maps to "6"; any
                 // other text is passed through as given.
@@ -161,52 +161,52 @@ namespace UFIDA.U8.U8APIFramework.Meta
                 {
                     pkType = "6";
                 }
-                F3.Value = pkType;
-                xmlAttribute.Attributes.Append(F3);
+                itemTypeAttr.Value = pkType;
+                itemNode.Attributes.Append(itemTypeAttr);
 
-                System.Xml.XmlAttribute x4 = tmp.CreateAttribute("bzeroallowable");
-                x4.Value = "1";
-                xmlAttribute.Attributes.Append(x4);
+                System.Xml.XmlAttribute zeroAllowableAttr = tmp.CreateAttribute("bzeroallowable");
+                zeroAllowableAttr.Value = "1";
+                itemNode.Attributes.Append(zeroAllowableAttr);
 
-                System.Xml.XmlAttribute u5 = tmp.CreateAttribute("isnull");
-                u5.Value = "0";
-                xmlAttribute.Attributes.Append(u5);
+                System.Xml.XmlAttribute isNullAttr = tmp.CreateAttribute("isnull");
+                isNullAttr.Value = "0";
+                itemNode.Attributes.Append(isNullAttr);
 
-                System.Xml.XmlAttribute six = tmp.CreateAttribute("unique");
-                six.Value = "1";
-                xmlAttribute.Attributes.Append(six);
+                System.Xml.XmlAttribute uniqueAttr = tmp.CreateAttribute("unique");
+                uniqueAttr.Value = "1";
+                itemNode.Attributes.Append(uniqueAttr);
 
-                System.Xml.XmlAttribute x7 = tmp.CreateAttribute("maxvalue");
-                x7.Value = "";
-                xmlAttribute.Attributes.Append(x7);
+                System.Xml.XmlAttribute maxValueAttr = tmp.CreateAttribute("maxvalue");
+                maxValueAttr.Value = "";
+                itemNode.Attributes.Append(maxValueAttr);
                  
-                System.Xml.XmlAttribute xx8 = tmp.CreateAttribute("minvalue");
-                xx8.Value = "";
-                xmlAttribute.Attributes.Append(xx8);
+                System.Xml.XmlAttribute minValueAttr = tmp.CreateAttribute("minvalue");
+                minValueAttr.Value = "";
+                itemNode.Attributes.Append(minValueAttr);
              
-                System.Xml.XmlAttribute x9 = tmp.CreateAttribute("maxlength");
+                System.Xml.XmlAttribute maxLengthAttr = tmp.CreateAttribute("maxlength");
                 // The synthesized key field always gets a maximum length of 40 and no decimal
                 // places.
-                x9.Value = "40";
-                xmlAttribute.Attributes.Append(x9);
+                maxLengthAttr.Value = "40";
+                itemNode.Attributes.Append(maxLengthAttr);
                  
-                System.Xml.XmlAttribute x10 = tmp.CreateAttribute("numpoint");
-                x10.Value = "0";
-                xmlAttribute.Attributes.Append(x10);
+                System.Xml.XmlAttribute numPointAttr = tmp.CreateAttribute("numpoint");
+                numPointAttr.Value = "0";
+                itemNode.Attributes.Append(numPointAttr);
          
-                System.Xml.XmlAttribute x11 = tmp.CreateAttribute("enumtypestring");
-                x11.Value = "";
-                xmlAttribute.Attributes.Append(x11);
+                System.Xml.XmlAttribute enumTypeStringAttr = tmp.CreateAttribute("enumtypestring");
+                enumTypeStringAttr.Value = "";
+                itemNode.Attributes.Append(enumTypeStringAttr);
 
-                System.Xml.XmlAttribute x12 = tmp.CreateAttribute("enumtype");
-                x12.Value = "";
-                xmlAttribute.Attributes.Append(x12);
+                System.Xml.XmlAttribute enumTypeAttr = tmp.CreateAttribute("enumtype");
+                enumTypeAttr.Value = "";
+                itemNode.Attributes.Append(enumTypeAttr);
 
-                FieldMeta mm =
-                    new FieldMeta(xmlAttribute);
+                FieldMeta keyFieldMeta =
+                    new FieldMeta(itemNode);
                 // If a declared item has the same lower-cased field name as the primary key, the
                 // second Add throws ArgumentException.
-                __fields.Add(mm.Name.ToLower(), mm);
+                __fields.Add(keyFieldMeta.Name.ToLower(), keyFieldMeta);
             }
             //初始化字段
             foreach (XmlNode subXmlNode in xmlData.SelectNodes("item"))
@@ -392,10 +392,10 @@ namespace UFIDA.U8.U8APIFramework.Meta
                         }
                         else
                         {
-                            EntityMeta dd = aEntityMeta.GetSubEntityMeta(uapMetaId);
-                            if (dd != null)
+                            EntityMeta foundMeta = aEntityMeta.GetSubEntityMeta(uapMetaId);
+                            if (foundMeta != null)
                             {
-                                return dd;
+                                return foundMeta;
                             }
                         }
                     }
