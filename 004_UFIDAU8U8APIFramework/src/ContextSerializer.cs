@@ -48,7 +48,7 @@ namespace UFIDA.U8.U8APIFramework
                 XmlElement serviceElement = serviceDescDoc.DocumentElement;
 
                 XmlNode byRefParamsNode = xmlDoc.DocumentElement.SelectSingleNode("ByRefParameters");
-                foreach (KeyValuePair<string, object> entry in ((Dictionary<string, object>)momCallCtx.ByRefParameters))
+                foreach (KeyValuePair<string, object> entry in momCallCtx.ByRefParameters)
                 {
                     XmlElement parameterElement = xmlDoc.CreateElement("Parameter");
                     XmlAttribute attrName = xmlDoc.CreateAttribute("name");
@@ -76,7 +76,7 @@ namespace UFIDA.U8.U8APIFramework
                         }
                     }
                     string paramTypeFullName = "System.Object";//默认类型
-                    object paramValue = (object)entry.Value;
+                    object paramValue = entry.Value;
 
                     // A declared type in the service description wins over the runtime type.
                     // Without either one, a null value keeps the type "System.Object".
@@ -292,10 +292,9 @@ namespace UFIDA.U8.U8APIFramework
             string sResult = string.Empty;
             try
             {
-                string userCtxData = userContextData;
                 XmlDocument userCtxDoc = new XmlDocument();
                 userCtxDoc.XmlResolver = null;
-                userCtxDoc.LoadXml(userCtxData);
+                userCtxDoc.LoadXml(userContextData);
 
                 XmlNode envCtxNode = userCtxDoc.SelectSingleNode("//EnvContext");
 
@@ -397,12 +396,12 @@ namespace UFIDA.U8.U8APIFramework
             // Each matched parameter must have direction and uapMetaID attributes, and those that
             // are not retval must also have a name; otherwise an attribute lookup throws.
             string xpath = "operation/parameters/parameter[@uapMetaType='extensionEntity']";//无需使用命名空间,因为在构造时,所有消息都没有采用命名空间.
-            XmlNodeList istExtParams = msgBodyNode.SelectNodes(xpath);
-            if (istExtParams.Count > 0)
+            XmlNodeList extParams = msgBodyNode.SelectNodes(xpath);
+            if (extParams.Count > 0)
             {
                 __extBoMetaIds.Clear();
                 //记录下每一个扩展BO的metaId
-                foreach (XmlNode param in istExtParams)
+                foreach (XmlNode param in extParams)
                 {
                     string paramName = "";
                     if (param.Attributes["direction"].Value == "retval")
