@@ -365,7 +365,7 @@ namespace UFIDA.U8.U8APIFramework
                 throw new MOMParameterNotExist(parameterName);
             }
             BusinessObject sourceParam = this.__u8ApiParamSet.U8Parameters[paraName] as BusinessObject;
-            this.__u8ApiParamSet.U8Parameters[paraName] = (IU8ApiParameter)boParam.Clone(sourceParam.MomParameter);
+            this.__u8ApiParamSet.U8Parameters[paraName] = boParam.Clone(sourceParam.MomParameter);
         }
 
         /// <summary>
@@ -382,7 +382,7 @@ namespace UFIDA.U8.U8APIFramework
                 throw new MOMParameterNotExist(parameterName);
             }
             ExtensionBusinessObject sourceParam = this.__u8ApiParamSet.U8Parameters[paraName] as ExtensionBusinessObject;
-            this.__u8ApiParamSet.U8Parameters[paraName] = (IU8ApiParameter)extBoParam.Clone(sourceParam.MomParameter);
+            this.__u8ApiParamSet.U8Parameters[paraName] = extBoParam.Clone(sourceParam.MomParameter);
         }
 
         /// <summary>
@@ -394,8 +394,7 @@ namespace UFIDA.U8.U8APIFramework
         {
             // Wraps the entity in a new extension object, then goes through the cloning path
             // above.
-            ExtensionBusinessObject param = new ExtensionBusinessObject(extBoEntity);
-            this.SetExtBoParam(parameterName, param);
+            this.SetExtBoParam(parameterName, new ExtensionBusinessObject(extBoEntity));
         }
 
         /// <summary>
