@@ -20,15 +20,12 @@ namespace UFIDA.U8.U8APIFramework.DBAccess
         public static EntityMeta GetEntityMeta(string cardNumber)
         {
             XmlDocument domHeaderMeta = GetEntityDomByCardNumber(cardNumber);
-            XmlNode headerMetata = domHeaderMeta.SelectSingleNode("/data/voucher/table");
-            if (headerMetata == null)
+            XmlNode headerMeta = domHeaderMeta.SelectSingleNode("/data/voucher/table");
+            if (headerMeta == null)
             {
                 throw new Exception("Can't find meta header with cardNumber: " + cardNumber + " in meta : " + domHeaderMeta.OuterXml);
             }
-            EntityMeta entity = new EntityMeta(headerMetata, cardNumber, true);
-
- 
-            return entity;
+            return new EntityMeta(headerMeta, cardNumber, true);
         }
 
         private static XmlDocument GetEntityDomByCardNumber(string cardNumber)
@@ -39,7 +36,7 @@ namespace UFIDA.U8.U8APIFramework.DBAccess
             // thrown instead of returning null.
             if (!string.IsNullOrEmpty(xmlstr))
             {
-                XmlDocument dom = new XmlDocument(); ;
+                XmlDocument dom = new XmlDocument();
                 // Clearing the resolver stops external entities and DTDs from being fetched while
                 // the stored XML is parsed.
                 dom.XmlResolver = null;
@@ -50,7 +47,7 @@ namespace UFIDA.U8.U8APIFramework.DBAccess
         }
 
 
-        public static FieldMeta GetFieldMeta(string cardNumber, string filedName)
+        public static FieldMeta GetFieldMeta(string cardNumber, string fieldName)
         {
             return null;
         }
