@@ -83,8 +83,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                 U8APILogger.WriteLog(sError);
                 throw new MomSysException(sError);
             }
-            BusinessObject oBusinessObject = new BusinessObject(cardNumber, isHeader);
-            return oBusinessObject;
+            return new BusinessObject(cardNumber, isHeader);
         }
 
         /// <summary>生成一个空的扩展BO对象</summary>

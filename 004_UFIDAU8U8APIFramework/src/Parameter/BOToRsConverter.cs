@@ -97,8 +97,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
             StringWriter sw = new StringWriter();
             XmlTextWriter w = new XmlTextWriter(sw);
             InnerConvert(bo, w, mustSchema);
-            string resultXml = sw.ToString();
-            return resultXml;
+            return sw.ToString();
         }
 
         #region private methods

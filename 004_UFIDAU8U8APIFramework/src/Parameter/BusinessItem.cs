@@ -76,11 +76,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
             }
 
             FieldMeta fieldMeta = this.__entityMeta.Fields[k];
-            if (fieldMeta.AllowNull)
-            {
-                return true;
-            }
-            return false;
+            return fieldMeta.AllowNull;
         }
 
         /// <summary>
@@ -126,7 +122,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     if (value != null && value is string)
                     {
                         string itemtypeStr = fieldMeta["voucheritemtype"];
-                        this.__fieldData[k] = VoucherItemTypeUtil.ParseToObject(itemtypeStr, value.ToString()); ;
+                        this.__fieldData[k] = VoucherItemTypeUtil.ParseToObject(itemtypeStr, value.ToString());
                     }
                     else
                     {

@@ -220,8 +220,8 @@ namespace UFIDA.U8.U8APIFramework.Parameter
             string cardNumber = momParameter.Properties["uapMetaID"] as string;
             // Throws if the "isBoHead" or "isBoBody" property is missing. When neither is "true",
             // header metadata is used.
-            __isHeader = (momParameter.Properties["isBoHead"].ToString().ToLower() == "true" ? true : false);
-            bool isBoBody = (momParameter.Properties["isBoBody"].ToString().ToLower() == "true" ? true : false);
+            __isHeader = momParameter.Properties["isBoHead"].ToString().ToLower() == "true";
+            bool isBoBody = momParameter.Properties["isBoBody"].ToString().ToLower() == "true";
             if (__isHeader == false && isBoBody == false)
             {
                 __isHeader = true;
@@ -469,9 +469,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
         {
             get
             {
-                if (!this.__isHeader)
-                    return false;
-                return true;
+                return this.__isHeader;
             }
         }
 
