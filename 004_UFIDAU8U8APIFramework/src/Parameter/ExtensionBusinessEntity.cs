@@ -498,7 +498,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     XML += ">";
                     // Sub entities are written inside their item's element, which is where
                     // Deserialize looks for them with SelectSingleNode.
-                    foreach (ExtensionBusinessEntity subEntity in (item.SubEntity as Dictionary<string, ExtensionBusinessEntity>).Values)
+                    foreach (ExtensionBusinessEntity subEntity in item.SubEntity.Values)
                     {
                         XML += subEntity.ToString();
                     }

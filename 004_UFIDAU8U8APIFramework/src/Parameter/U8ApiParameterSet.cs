@@ -42,7 +42,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
             {
                 // The "uapMetaType" property must be present. A missing key throws
                 // KeyNotFoundException. The value is matched case-insensitively.
-                string paraType = ((Dictionary<string, object>)parameter.Properties)["uapMetaType"].ToString().ToLower();
+                string paraType = parameter.Properties["uapMetaType"].ToString().ToLower();
                 IU8ApiParameter u8Parameter = null;
                 switch (paraType)
                 {
