@@ -77,7 +77,6 @@ namespace CommonUF.EAI
         /// </summary>
         private static bool Incept(string xmlFile, DataSet dsData,string reKey,string opertype, ref string msg)
         {
-            bool flag;
             try
             {
                 string strXML = string.Empty;
@@ -106,8 +105,7 @@ namespace CommonUF.EAI
                 if (!InceptToUF(strXML, ref msg))
                 {
                     BizCommon.SaveDebug(msg);
-                    flag = false;
-                    return flag;
+                    return false;
                    
                 }
 
@@ -115,40 +113,34 @@ namespace CommonUF.EAI
                 // holds the reply text or its dsc message.
                 if (!getReKey(msg, reKey, out msg))
                 {
-                    flag = false;
-                    return flag;
+                    return false;
                     
                 }
                 }
-                flag = true;
+                return true;
             }
             catch (Exception exception)
             {
                 msg = exception.Message;
-                flag = false;
-                return flag;
+                return false;
                 
             }
-            return flag;
         }
 
 
         public static bool Incept_Add(string xmlFile, DataSet dsData,string reKey, ref string msg)
         {
-            bool flag = Incept(xmlFile, dsData, reKey, "add", ref msg);
-            return flag;
+            return Incept(xmlFile, dsData, reKey, "add", ref msg);
         }
 
         public static bool Incept_Edit(string xmlFile, DataSet dsData, string reKey, ref string msg)
         {
-            bool flag = Incept(xmlFile, dsData, reKey, "edit", ref msg);
-            return flag;
+            return Incept(xmlFile, dsData, reKey, "edit", ref msg);
         }
 
         public static bool Incept_Delete(string xmlFile, DataSet dsData, string reKey, ref string msg)
         {
-            bool flag = Incept(xmlFile, dsData, reKey, "delete", ref msg);
-            return flag;
+            return Incept(xmlFile, dsData, reKey, "delete", ref msg);
         }
 
         public static string SPExec(string sql)
@@ -160,8 +152,7 @@ namespace CommonUF.EAI
                 sv = new Service();
                 if (user != string.Empty)
                 {
-                    NetworkCredential networkCredential = new NetworkCredential(user, pwd);
-                    sv.Credentials = networkCredential;
+                    sv.Credentials = new NetworkCredential(user, pwd);
                 }
                 sv.Url = urlSV;
             }
@@ -188,15 +179,13 @@ namespace CommonUF.EAI
         /// <returns></returns>
         public static bool InceptToUF(string xml, ref string msg)
         {
-            bool flag;
             XMLHTTPClass http = null;
             try
             {
                 if (url == string.Empty)
                 {
                     msg = "需要初始化接口地址!";
-                    flag = false;
-                    return flag;
+                    return false;
                 }
                 http = new XMLHTTPClass();
                 // Synchronous POST: the calling UI thread blocks until the import endpoint
@@ -205,18 +194,17 @@ namespace CommonUF.EAI
                 http.send(xml);
                 msg = http.responseText;
 
-                flag = true;
+                return true;
             }
             catch (Exception exception)
             {
                 msg = exception.Message;
-                flag = false;
+                return false;
             }
             finally
             {
                 if (http != null && Marshal.IsComObject(http)) Marshal.FinalReleaseComObject(http);
             }
-            return flag;
         }
 
         /// <summary>
@@ -227,31 +215,29 @@ namespace CommonUF.EAI
         {
             XmlDocument document = new XmlDocument();
             document.LoadXml(strBPM);
-            bool flag = true;
             XmlNode node = document.SelectSingleNode("ufinterface/item");
             if (node == null)
             {
                 strKey = strBPM;
                 return false;
             }
-            string str = string.Empty;
+            string key = string.Empty;
             // The key is read only when nodename appears in the reply text as an attribute on item.
-            if ((document.InnerXml.ToString().IndexOf(nodename) != -1) && (nodename != "") && (node.Attributes[nodename] != null))
+            if ((document.InnerXml.IndexOf(nodename) != -1) && (nodename != "") && (node.Attributes[nodename] != null))
             {
-                str = node.Attributes[nodename].Value.ToString();
+                key = node.Attributes[nodename].Value;
             }
-            string str2 = node.Attributes["dsc"].Value.ToString();
-            if ((str2.ToUpper() == "OK") || (str2.Contains("成功") && !str2.Contains("不成功")))
+            string dsc = node.Attributes["dsc"].Value;
+            if ((dsc.ToUpper() == "OK") || (dsc.Contains("成功") && !dsc.Contains("不成功")))
             {
-                flag = true;
-                strKey = str;
+                strKey = key;
+                return true;
             }
             else
             {
-                flag = false;
-                strKey = str2;
+                strKey = dsc;
+                return false;
             }
-            return flag;
         }
 
 
@@ -280,10 +266,10 @@ namespace CommonUF.EAI
                 string strNode = getxmlnode(dsData.Tables[i]);
                 string strXML = xmldoc.SelectSingleNode(strNode).OuterXml;
                 //从顶级表里开始替换，[]对应的表，[]//构造，循环一个xml片段返回模板
-                string Text = getXML(xmldoc, strXML, dsData, dsData.Tables[i], i, ref tableList);
+                string text = getXML(xmldoc, strXML, dsData, dsData.Tables[i], i, ref tableList);
                 // A plain string replace swaps every identical copy of the fragment, not only the
                 // one selected.
-                xml = xml.Replace(strXML, Text);
+                xml = xml.Replace(strXML, text);
                 tableList.Add(dsData.Tables[i].TableName);
             }
 
@@ -319,7 +305,7 @@ namespace CommonUF.EAI
         {
             for (int i = index + 1; i < dsData.Tables.Count; i++)
             {
-                ///级联关系
+                //级联关系
                 if (!IsLink(dsData, index, i))
                 {
                     continue;
@@ -346,9 +332,7 @@ namespace CommonUF.EAI
                     DataRow drM2 = drs[j];
 
                     //递归，将一级表数据替换
-                    string strM1Text = strM1Node1;
-
-                    strM1Text = getXMLReplace(xmldoc, dsData, strM1Node1, i, drM2, ref tableList);
+                    string strM1Text = getXMLReplace(xmldoc, dsData, strM1Node1, i, drM2, ref tableList);
 
                     strM2Node += GetXMLReplace(strM1Text, drM2);
 
@@ -356,10 +340,9 @@ namespace CommonUF.EAI
 
                 }
                 //当前替换
-                int iCount = drs.Length;
                 // With no matching child rows the child fragment is removed entirely rather than
                 // left with placeholders.
-                if (iCount == 0)
+                if (drs.Length == 0)
                 {
                     strXML = strXML.Replace(strM1Node1, "");
                 }
@@ -430,14 +413,12 @@ namespace CommonUF.EAI
         /// "ufinterface/voucher/voucher_body/entry,0,KeyNo,KeyNo" nests under table 0 matching on
         /// KeyNo.
         /// </summary>
-        private static string charGet(DataTable dt, int ii)
+        private static string charGet(DataTable dt, int index)
         {
-            string tablename = dt.TableName;
-
-            string[] ss = tablename.Split(',');
-            if (ss.Length > ii)
+            string[] parts = dt.TableName.Split(',');
+            if (parts.Length > index)
             {
-                return ss[ii];
+                return parts[index];
             }
             else
             {
@@ -448,8 +429,7 @@ namespace CommonUF.EAI
 
         private static string getxmlnode(DataTable dt)
         {
-            string strxmlnode = charGet(dt, 0);
-            return strxmlnode;
+            return charGet(dt, 0);
         }
 
         private static int getLayNo(DataTable dt)
@@ -466,14 +446,12 @@ namespace CommonUF.EAI
         }
         private static string getdatacolumn(DataTable dt)
         {
-            string datacolumn = charGet(dt, 2);
-            return datacolumn;
+            return charGet(dt, 2);
 
         }
         private static string getcolumnname(DataTable dt)
         {
-            string columnname = charGet(dt, 3);
-            return columnname;
+            return charGet(dt, 3);
 
         }
         #endregion

@@ -56,9 +56,7 @@ namespace CommonUF.EAI
             msg = CommonAll.DataDB.BizCommon.SQLSearchObj(sql);
 
             // Only the exact reply "Y" counts as success; msg keeps whatever text came back.
-            bool flag = msg == "Y";
-
-            return flag;
+            return msg == "Y";
 
         }
 
