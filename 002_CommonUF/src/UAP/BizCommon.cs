@@ -24,8 +24,7 @@ namespace CommonUF.UAP
 
         public static bool InitLogin(string user)
         {
-            bool flag = BizCommon.objModel.InitLogin(user);
-            return flag;
+            return BizCommon.objModel.InitLogin(user);
         }
         public static void InitToolBar(ToolBarBase obj)
         {
@@ -35,8 +34,7 @@ namespace CommonUF.UAP
         public static List<string> ButtonList()
         {
 
-            List<string> list = BizCommon.objModel.ButtonList();
-            return list;
+            return BizCommon.objModel.ButtonList();
         }
 
         public static void ButtonExec(string fun)
@@ -46,20 +44,17 @@ namespace CommonUF.UAP
 
         public static Form FormOpen(Control ct, string fun)
         {
-            Form form;
             try
             {
                  // Errors are shown to the user and turned into a null form, so callers must check
                  // for null before sizing or showing it.
-                 form = BizCommon.objModel.FormOpen(ct, fun);
-                return form;
+                return BizCommon.objModel.FormOpen(ct, fun);
             }
             catch (Exception exception)
             {
                 MessageBox.Show(exception.Message);
-                form = null;
+                return null;
             }
-            return form;
         }
 
     }

@@ -21,10 +21,10 @@ namespace CommonUF.UAP
         /// Sets the label then shows the form; FormOpen calls plain Show, so this overload is not
         /// used there.
         /// </summary>
-        public void ShowForm(string aa)
+        public void ShowForm(string text)
         {
 
-            labelX1.Text = aa;
+            labelX1.Text = text;
             base.Show();
 
 

@@ -18,8 +18,7 @@ namespace CommonUF.UAP
         protected virtual Form FormCreate(string fun)
         {
 
-            FrmTest f = new FrmTest();
-            return f;
+            return new FrmTest();
         }
 
         protected virtual void FormSet(Control ct, Form frm)
@@ -116,7 +115,6 @@ namespace CommonUF.UAP
         {
             try
             {
-                string strPath = string.Empty;
                 string fun = string.Empty;
 
                 // The command line must hold exactly one part, with no semicolon, and it becomes
