@@ -121,7 +121,7 @@ namespace UFIDA.U8.U8APIFramework.Meta
                     return __extBOMetas[metaId];
                 }
                 MetaInfo metaInfo = UAPMetaDbAccessor.QueryMetaInfoByMetaId(metaId);
-                ExtensionBOMeta extBoMeta = ContructExtensionBOMeta(metaInfo);
+                ExtensionBOMeta extBoMeta = ConstructExtensionBOMeta(metaInfo);
                 __extBOMetas.Add(metaId, extBoMeta);
 
                 return extBoMeta;
@@ -131,7 +131,7 @@ namespace UFIDA.U8.U8APIFramework.Meta
         /// Builds the extension tree recursively, keyed by sub-meta name; a duplicate name among
         /// the sub-metas makes Add throw.
         /// </summary>
-        private static ExtensionBOMeta ContructExtensionBOMeta(MetaInfo metaInfo)
+        private static ExtensionBOMeta ConstructExtensionBOMeta(MetaInfo metaInfo)
         {
             ExtensionBOMeta meta = new ExtensionBOMeta();
             meta.Name = metaInfo.Name;
@@ -143,7 +143,7 @@ namespace UFIDA.U8.U8APIFramework.Meta
             {
                 foreach (MetaInfo subMetaInfo in subMetaInfos)
                 {
-                    ExtensionBOMeta subMeta = ContructExtensionBOMeta(subMetaInfo);
+                    ExtensionBOMeta subMeta = ConstructExtensionBOMeta(subMetaInfo);
                     subMeta.ParentMeta = meta;
                     meta.SubMetas.Add(subMetaInfo.Name, subMeta);
                 }

@@ -10,7 +10,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
     /// </summary>
     internal class MetaConstraintHandlersContainerFactory
     {
-        private static readonly string DefaultConstraitConfigFile = "UAPMetaConstraintHandlers.xml";
+        private static readonly string DefaultConstraintConfigFile = "UAPMetaConstraintHandlers.xml";
         public static FieldMetaConstraintHandlersContainer FieldMetaConstraintHandlersContainer = null;
         public static EntityMetaConstraintHandlersContainer EntityMetaConstraintHandlersContainer = null;
         public static BasicMetaConstraintHandlersContainer BasicMetaConstraintHandlersContainer = null;
@@ -19,7 +19,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
         {
             // Runs once per AppDomain, before the first use of the type. An exception thrown here
             // leaves the type unusable for the rest of the AppDomain.
-            initFactoryByConfig(DefaultConstraitConfigFile);
+            initFactoryByConfig(DefaultConstraintConfigFile);
         }
 
         private static void initFactoryByConfig(string constraintConfigFile)
@@ -27,7 +27,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
  
             // The file is looked up in the directory of this assembly, not in the current working
             // directory.
-            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + DefaultConstraitConfigFile;
+            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + DefaultConstraintConfigFile;
 
             if (File.Exists(path))
             {
