@@ -253,8 +253,6 @@ namespace UFIDA.U8.U8APIFramework.Meta
             // only when the container supplies a handler for that name.
             if (__propertySet.ContainsKey(constraintName))
             {
-                string constraintCondition = __propertySet[constraintName];
-
                 IMetaConstraint constraintHandler =
                     _constraintHandlersContainer.GetConstraintHandler(constraintName);
 

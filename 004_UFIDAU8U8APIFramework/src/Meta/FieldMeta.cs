@@ -89,8 +89,6 @@ namespace UFIDA.U8.U8APIFramework.Meta
         {
             if (__propertySet.ContainsKey(constraintName))
             {
-                string constraintCondition = __propertySet[constraintName];
-
                 IMetaConstraint constraintHandler =
                     _constraintHandlersContainer.GetConstraintHandler(constraintName);
 

@@ -42,7 +42,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
         {
             // The dictionary indexer throws KeyNotFoundException for an unknown name. Names are
             // stored in lower case, so callers must pass lower-case names.
-            return _constraintHandlers[constraintName] as IMetaConstraint;
+            return _constraintHandlers[constraintName];
         }
 
         private void _InitFactoryByConfig(XmlNode consHandlerCfgNode)

@@ -120,7 +120,7 @@ namespace UFIDA.U8.U8APIFramework.Meta.Constraint
             }
             else if (aType == typeof(Int64))
             {
-                if ((Int64)0 == ((Int64)verfyItem))
+                if (0 == (Int64)verfyItem)
                 {
                     errMessage = this.errMessage = "ZeroAlloableConstraint 约束，值不能等于零";
                     return false;
