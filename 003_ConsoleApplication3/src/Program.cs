@@ -31,26 +31,25 @@ namespace ConsoleApplication3
                 // The login object is a COM object, so it is released explicitly before the early
                 // return. Console.Read then keeps the window open until a key is pressed.
                 if (System.Runtime.InteropServices.Marshal.IsComObject(oLogin)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oLogin);
-                int code = Console.Read();
+                Console.Read();
                 return;
             }
             Console.WriteLine("登陆成功！！");
 
 
-            UFIDA.U8.U8APIFramework.U8EnvContext oContex = new UFIDA.U8.U8APIFramework.U8EnvContext();
+            UFIDA.U8.U8APIFramework.U8EnvContext oContext = new UFIDA.U8.U8APIFramework.U8EnvContext();
             // The API context carries the logged-in session, so it can only be built after a
             // successful login.
-            oContex.U8Login = oLogin;
+            oContext.U8Login = oLogin;
 
             #region 生成领料单
 
 
             UFIDA.U8.U8APIFramework.U8ApiAddress addr = new UFIDA.U8.U8APIFramework.U8ApiAddress("U8API/MaterialOut/Add");
             UFIDA.U8.U8APIFramework.U8ApiBroker broker;
-            broker = new UFIDA.U8.U8APIFramework.U8ApiBroker(addr, oContex);
+            broker = new UFIDA.U8.U8APIFramework.U8ApiBroker(addr, oContext);
 
-            string str = "11";
-            broker.AssignNormalValue("sVouchType", str);
+            broker.AssignNormalValue("sVouchType", "11");
 
             UFIDA.U8.U8APIFramework.Parameter.BusinessObject para;
             para = broker.GetBoParam("DomHead");
@@ -113,8 +112,7 @@ namespace ConsoleApplication3
                 bodyPara[i]["isotype"] = 0;
             }
 
-            string posi = "";
-            broker.AssignNormalValue("domPosition", posi);
+            broker.AssignNormalValue("domPosition", "");
 
             string conStr = "Provider=SQLOLEDB;SERVER=dbserver.example;UID=sa;PWD=<password>;DATABASE=pubs;";  //填写当前U8环境对应的数据库连接字符串，同时需要引用ADO
             ADODB.Connection cnnFrom = new ADODB.Connection();
@@ -180,7 +178,7 @@ namespace ConsoleApplication3
 
                 // This Read only keeps the console open on the success path. On the failure path
                 // the program ends right after the broker is released.
-                int errCode = Console.Read();
+                Console.Read();
             }
 
             #endregion
