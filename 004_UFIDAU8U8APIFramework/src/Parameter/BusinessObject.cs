@@ -122,13 +122,13 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                 {
                     throw new MomSysException("BO行数只能扩充，不能缩小");
                 }
-                BusinessItemList oldList = new BusinessItemList(value);
+                BusinessItemList newList = new BusinessItemList(value);
                 for (int i = 0; i < _BusinessItems.Count; i++)
                 {
-                    oldList[i] = _BusinessItems[i];
+                    newList[i] = _BusinessItems[i];
                 }
-                _BusinessItems = oldList;
-                U8APILogger.WriteLog("RowCount = " + oldList.Count);
+                _BusinessItems = newList;
+                U8APILogger.WriteLog("RowCount = " + newList.Count);
             }  
         }
         #endregion 属性
@@ -329,18 +329,18 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     BusinessItem row = NewRow();
                     //xpath获取前一定是当前节点的严格按照列的定义顺序排列的生存的RecordSet节点数据结构
                     //所以使用下面循环方式获取，可以避免使用递归或者使用XSLT模板导致        
-                    foreach (FieldMeta fieldJ in this.__entityMeta.Fields.Values)
+                    foreach (FieldMeta field in this.__entityMeta.Fields.Values)
                     {
-                        if (dt.ContainsKey(fieldJ.Name))
+                        if (dt.ContainsKey(field.Name))
                         {
                             // Columns missing from the returned schema get an empty string. An
                             // attribute missing from a row passes null to the converter, which
                             // gives null for numeric types.
-                            row[fieldJ.Name] = ConverToBOObject(iter.Current.GetAttribute(fieldJ.Name, ""), dt[fieldJ.Name]);
+                            row[field.Name] = ConvertToBOObject(iter.Current.GetAttribute(field.Name, ""), dt[field.Name]);
                         }
                         else
                         {
-                            row[fieldJ.Name] = string.Empty;
+                            row[field.Name] = string.Empty;
                         }
                     }
                 }
@@ -353,7 +353,7 @@ namespace UFIDA.U8.U8APIFramework.Parameter
         /// Turns the attribute text into an object of the declared recordset type. When parsing
         /// fails the result is null, not a default value. Unknown types stay as strings.
         /// </summary>
-        private object ConverToBOObject(string valueStr, string type)
+        private object ConvertToBOObject(string valueStr, string type)
         {
             object value = null;
             switch (type)
