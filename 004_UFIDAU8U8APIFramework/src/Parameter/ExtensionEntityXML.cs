@@ -110,10 +110,10 @@ namespace UFIDA.U8.U8APIFramework.Parameter
                     U8APILogger.WriteLog("不符合定义的XML结构.节点名：" + docEle.Name);
                     return false;
                 }
-                IEnumerator enuodc = docEle.ChildNodes.GetEnumerator();
-                while (enuodc.MoveNext())
+                IEnumerator childEnumerator = docEle.ChildNodes.GetEnumerator();
+                while (childEnumerator.MoveNext())
                 {
-                    XmlNode tableNode = (XmlNode)enuodc.Current;
+                    XmlNode tableNode = (XmlNode)childEnumerator.Current;
 
                     foreach (XmlNode rowNode in tableNode.ChildNodes)
                     {
