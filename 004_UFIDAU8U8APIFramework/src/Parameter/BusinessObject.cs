@@ -494,11 +494,12 @@ namespace UFIDA.U8.U8APIFramework.Parameter
         [ComVisible(false)]
         public void Release()
         {
-            // Each access may rebuild the DOM while __domObj is null, so the object released may
-            // not be the one that was checked. After release, the cached field still refers to the
-            // COM object.
-            if(DOMDocument!=null && Marshal.IsComObject(DOMDocument))
-                 Marshal.FinalReleaseComObject(DOMDocument);
+            // The DOM is read once: while there is no parameter value each read converts the rows
+            // afresh, so reading it again would build new DOMs. After release, the cached field
+            // still refers to the COM object.
+            DOMDocument dom = DOMDocument;
+            if(dom!=null && Marshal.IsComObject(dom))
+                 Marshal.FinalReleaseComObject(dom);
         }
         #endregion ------------- 接口 ---------------
         #region IParameter 成员
