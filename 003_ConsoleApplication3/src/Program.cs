@@ -167,11 +167,15 @@ namespace ConsoleApplication3
                 // is the reason and there is no voucher id.
                 bool result = System.Convert.ToBoolean(broker.GetReturnValue());
                 string errMsg = broker.GetResult("errMsg") as string;
-                Console.WriteLine((result ? "broker.GetResult：" : "API返回失败，原因：") + errMsg);
                 if (result)
                 {
+                    Console.WriteLine("broker.GetResult：" + errMsg);
                     string resultVouchID = broker.GetResult("VouchId") as string;
                     Console.WriteLine("broker.GetResult：" + resultVouchID);
+                }
+                else
+                {
+                    Console.WriteLine("API返回失败，原因：" + errMsg);
                 }
 
                 broker.Release();
